@@ -1,0 +1,20 @@
+using UnityEngine;
+using SyroVia;
+using Debug = System.Diagnostics.Debug;
+using System;
+using Random = UnityEngine.Random;
+
+/// <summary>
+/// Holds the shared ProgressionConfig that other managers read for offer levels.
+/// </summary>
+public class Progression : MonoBehaviour
+{
+	public static Progression instance;
+
+	public ProgressionConfig config;
+
+	void Start()
+	{
+		instance = Singleton.Singleton.SetInstance(this, instance);
+	}
+}
