@@ -16,7 +16,7 @@ public class AdManager : MonoBehaviour
     void Awake() { Singleton.Singleton.SetInstance(this, ref instance); }
 
     void Start() {
-        ResourceManager.instance.AddToLoadingQueue(Init, GetType(), new LoadingDependency(typeof(IapManager)));
+        ResourceManager.instance.AddToLoadingQueue(Init, GetType(), new[] { new LoadingDependency(typeof(IapManager)) });
     }
 
 	void Init() {
@@ -714,7 +714,7 @@ public class AdManager : MonoBehaviour
 
 
     // Data.
-    public enum AdError { NO_INTERNET, TRY_LATER, WATCH_COMPLETELY, CRITICAL }
+    public enum AdError { NO_INTERNET, TRY_LATER, WATCH_COMPLETELY, CRITICAL, TIMEOUT }
     const int INIT_MAX_RETRY_INTERVAL_FACTOR = 32;
     const float INIT_MAX_RETRY_INTERVAL = 90f;
     const float INIT_RETRY_INTERVAL_BASE = 2.8125f;

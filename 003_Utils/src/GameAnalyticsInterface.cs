@@ -232,6 +232,27 @@ public class GameAnalyticsInterface : IAnalyticsProviderInterface
 
             GameAnalytics.Initialize();
         }
+
+        // Whatever the tracking answer, GameAnalytics is initialized once it is given.
+        public void GameAnalyticsATTListenerNotDetermined()
+        {
+            GameAnalytics.Initialize();
+        }
+
+        public void GameAnalyticsATTListenerRestricted()
+        {
+            GameAnalytics.Initialize();
+        }
+
+        public void GameAnalyticsATTListenerDenied()
+        {
+            GameAnalytics.Initialize();
+        }
+
+        public void GameAnalyticsATTListenerAuthorized()
+        {
+            GameAnalytics.Initialize();
+        }
     }
 
     /// <summary>

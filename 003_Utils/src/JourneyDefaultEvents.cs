@@ -9,10 +9,10 @@ public class JourneyDefaultEvents : MonoBehaviour
 {
     void Start()
     {
-        EventManager.instance.AddListener<Core.Init>(this, OnInit);
-        EventManager.instance.AddListener<Progression.Start>(this, OnStart);
-        EventManager.instance.AddListener<Progression.Win>(this, OnWin);
-        EventManager.instance.AddListener<Progression.Fail>(this, OnFail);
+        EventManager.instance.AddListener<Events.Core.Init>(this, OnInit);
+        EventManager.instance.AddListener<Events.Progression.Start>(this, OnStart);
+        EventManager.instance.AddListener<Events.Progression.Win>(this, OnWin);
+        EventManager.instance.AddListener<Events.Progression.Fail>(this, OnFail);
     }
 
     void OnInit()

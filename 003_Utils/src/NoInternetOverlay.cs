@@ -48,7 +48,7 @@ public class NoInternetOverlay : MonoBehaviour
 
     private void Start()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
         connected = true;
         connectivityCheckCoroutines = new List<Coroutine>();
 

@@ -72,7 +72,7 @@ public class Preferences : MonoBehaviour {
         LocalizationSettings.SelectedLocale = locale;
 
         if (language != newLanguage) {
-            Analytics.SendPreferenceChange("Language", locale);
+            Analytics.SendPreferenceChange("Language", newLanguage);
         }
 
         language = newLanguage;

@@ -27,7 +27,7 @@ public class RemoteConfigManager : MonoBehaviour
 
     void Start()
     {
-        EventManager.instance.AddListener<Core.Init>(this, OnInit);
+        EventManager.instance.AddListener<Events.Core.Init>(this, OnInit);
 
         shouldUpdateConfigs = false;
 

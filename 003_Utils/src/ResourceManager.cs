@@ -220,7 +220,7 @@ public class ResourceManager : MonoBehaviour
         // it.
         if (CloudSaveManagerBase.instance)
 		{
-			CloudSaveManagerBase.instance.LoadAll();
+			CloudSaveManagerBase.instance.LoadAll(false);
 		}
 
 		// With a batch size of 1 the step count equals the queue length, for example 12 elements

@@ -31,7 +31,7 @@ public class ToastMessages : ObjectPool
 
     protected override void Init()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
 
         camera = transform.parent.parent.GetComponentInChildren<Camera>();
         canvas = transform.parent.GetComponent<Canvas>();
@@ -60,9 +60,9 @@ public class ToastMessages : ObjectPool
             // skipped.
             if (transform.GetChild(i).GetComponent<ReusableObject>() == null) continue;
             var t = transform.GetChild(i).gameObject;
-            var canvasGroup = t.GetComponent<CanvasGroup>();
-            canvasGroup.DOKill();
-            canvasGroup.DOFade(0, FORCE_DISAPPEAR_DURATION).SetEase(Ease.Linear).SetUpdate(true).OnComplete(() => { Recycle(t); });
+            var toastCanvasGroup = t.GetComponent<CanvasGroup>();
+            toastCanvasGroup.DOKill();
+            toastCanvasGroup.DOFade(0, FORCE_DISAPPEAR_DURATION).SetEase(Ease.Linear).SetUpdate(true).OnComplete(() => { Recycle(t); });
         }
 
         var newObject = GetToastMessage(transform);

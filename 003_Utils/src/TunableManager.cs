@@ -21,7 +21,7 @@ public sealed class TunableManager : MonoBehaviour
 
     private void Start()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
         camera = transform.Find("TunableCamera").GetComponent<Camera>();
         camera.enabled = false;
     }

@@ -1,0 +1,24 @@
+// Stand-in helper for the engine: the CRC-32 used by Animator.StringToHash and by the PNG files that ScreenCapture writes.
+namespace UnityEngine {
+    internal static class Crc32 {
+        static readonly uint[] table = BuildTable();
+
+        static uint[] BuildTable() {
+            var t = new uint[256];
+            for (uint n = 0; n < 256; ++n) {
+                uint c = n;
+                for (int k = 0; k < 8; ++k) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+                t[n] = c;
+            }
+            return t;
+        }
+
+        internal static uint Compute(byte[] data, int offset, int count) {
+            uint c = 0xFFFFFFFFu;
+            for (int i = offset; i < offset + count; ++i) c = table[(c ^ data[i]) & 0xFF] ^ (c >> 8);
+            return c ^ 0xFFFFFFFFu;
+        }
+
+        internal static uint Compute(byte[] data) => Compute(data, 0, data.Length);
+    }
+}
