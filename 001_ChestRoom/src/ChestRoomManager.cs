@@ -76,20 +76,20 @@ public class ChestRoomManager : MonoBehaviour {
     private bool keyAdded;
 
     private void Awake() {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
     }
 
     private void Start() {
         ResourceManager.instance.AddToLoadingQueue(Init, GetType().ToString());
-        EventManager.instance.AddListener<ChestRoom.AddKey>(this, OnAddKey);
-        EventManager.instance.AddListener<ChestRoom.ConsumeKey>(this, OnConsumeKey);
-        EventManager.instance.AddListener<ChestRoom.RefillKey>(this, OnRefillKey);
-        EventManager.instance.AddListener<Progression.Win>(this, OnWin);
-        EventManager.instance.AddListener<Progression.Fail>(this, OnFail);
-        EventManager.instance.AddListener<Core.PreInit>(this, OnPreInit);
-        EventManager.instance.AddListener<Core.Init>(this, OnInit);
-        EventManager.instance.AddListener<Core.End>(this, OnEnd);
-        EventManager.instance.AddListener<DataStorage.CloudSaveLoaded>(this, Load);
+        EventManager.instance.AddListener<Events.ChestRoom.AddKey>(this, OnAddKey);
+        EventManager.instance.AddListener<Events.ChestRoom.ConsumeKey>(this, OnConsumeKey);
+        EventManager.instance.AddListener<Events.ChestRoom.RefillKey>(this, OnRefillKey);
+        EventManager.instance.AddListener<Events.Progression.Win>(this, OnWin);
+        EventManager.instance.AddListener<Events.Progression.Fail>(this, OnFail);
+        EventManager.instance.AddListener<Events.Core.PreInit>(this, OnPreInit);
+        EventManager.instance.AddListener<Events.Core.Init>(this, OnInit);
+        EventManager.instance.AddListener<Events.Core.End>(this, OnEnd);
+        EventManager.instance.AddListener<Events.DataStorage.CloudSaveLoaded>(this, Load);
 
         AudioManager.Sfx.AddConfig(sfxConfig);
     }
@@ -206,7 +206,7 @@ public class ChestRoomManager : MonoBehaviour {
     public RewardToken GetReward() {
 	    // Spends a key before drawing; the handler ignores the call when the count is already
 	    // zero.
-	    EventManager.instance.Call<ChestRoom.ConsumeKey>(null);
+	    EventManager.instance.Call<Events.ChestRoom.ConsumeKey>(null);
 	    // The chosen flags go along with the weights, so one draw can affect the next within the
 	    // same session.
 	    return rewardTokens[DRandom.Index(rewardTokensProbabilities, rewardTokensChosen)];
@@ -262,14 +262,14 @@ public class ChestRoomManager : MonoBehaviour {
         // Always sets three keys, whatever the current count.
         keyCount = 3;
         Save();
-        EventManager.instance.Call(new ChestRoom.KeyCountChanged(keyCount));
+        EventManager.instance.Call(new Events.ChestRoom.KeyCountChanged(keyCount));
     }
 
     private void OnConsumeKey() {
         if (keyCount <= 0) return;
         keyCount--;
         Save();
-        EventManager.instance.Call(new ChestRoom.KeyCountChanged(keyCount));
+        EventManager.instance.Call(new Events.ChestRoom.KeyCountChanged(keyCount));
     }
 
     private void OnPreInit() {
@@ -306,7 +306,7 @@ public class ChestRoomManager : MonoBehaviour {
             return;
         }
 
-        var save = new GameSave(GameSave.Type.READING, SAVE_FILE_VERSION);
+        var save = new GameSave(GameSave.Type.READ);
         save.Load(SAVE_FILE_NAME);
         keyCount = save.ReadInt();
     }
@@ -317,7 +317,7 @@ public class ChestRoomManager : MonoBehaviour {
     }
 
     private void Save() {
-        var save = new GameSave(GameSave.Type.WRITING, SAVE_FILE_VERSION);
+        var save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
         save.WriteInt(keyCount);
         save.Save(SAVE_FILE_NAME, false);
     }
@@ -340,7 +340,7 @@ public class ChestRoomManager : MonoBehaviour {
     private void _SetKeyCount(int count) {
         keyCount = count;
         Save();
-        EventManager.instance.Call(new ChestRoom.KeyCountChanged(keyCount));
+        EventManager.instance.Call(new Events.ChestRoom.KeyCountChanged(keyCount));
     }
 
     private void InitConsoleCommands() {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils.reward;
 using Utils;
 using DG.Tweening;
 
@@ -112,7 +111,7 @@ public class ChestRoomMenu : UiElement {
 
 
 		for (int i = 0; i < specialRewardCount; i++) {
-			SkinBase skin = skinsManager.FindSkin(specialRewardList[i].skinType, specialRewardList[i].skinId);
+			UnlockableSkin skin = skinsManager.FindSkin(specialRewardList[i].skinType, specialRewardList[i].skinId);
 			var uiParent = specialRewards[i].Find("Item");
 			// Children are detached before Destroy because Destroy only takes effect at frame end,
 			// and a stale model would otherwise still be child 0 when Animate looks up Item's
@@ -279,7 +278,7 @@ public class ChestRoomMenu : UiElement {
 			// make rewards particles
 			EventManager.instance.Call(new Events.UI.AddItemParticlesWorld(BasicItems.GEM, gemContainer.position, commonReward.value / 3));
 			EventManager.instance.Call(new Events.Progression.AddItem(BasicItems.GEM, commonReward.value));
-			Analytics.SendEarnGems(commonReward.value, Analytics.GemSource.ChestRoom);
+			Analytics.SendEarnGems(commonReward.value, Analytics.GemSource.CHEST);
 		}
 
 		rewardContainer.gameObject.SetActive(true);

@@ -133,7 +133,7 @@ public class BonusWinMenu : UiElement
 		// Adds only 9 times the gems, since the base amount is taken as already given, e.g. 12
 		// collected adds 108 for 120 in total.
 		EventManager.instance.Call<Events.Progression.AddItem> (new Events.Progression.AddItem (BasicItems.GEM, collectedGems * (CLAIM_MULTIPLIER - 1)));
-		Analytics.SendEarnGems (collectedGems * (CLAIM_MULTIPLIER - 1), Analytics.GemSource.AD_REWARD_BONUS_LEVEL);
+		Analytics.SendEarnGems (collectedGems * (CLAIM_MULTIPLIER - 1), Analytics.GemSource.BONUS_AD);
 		EventManager.instance.Call<Events.UI.AddItemParticlesWorld> (new Events.UI.AddItemParticlesWorld (BasicItems.GEM, claimButton.transform.position, 75));
 
 		claimButton.SetActive (false);

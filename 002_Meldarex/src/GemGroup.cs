@@ -160,13 +160,13 @@ public class GemGroup : UiElement
 
     public void Show()
     {
-        Ui.Show(GetComponent<CanvasGroup>(), useUnscaledTime: true);
+        Ui.Show(GetComponent<CanvasGroup>());
         OnGemChanged(InventoryManager.instance.GetGemCount());
     }
 
     public void Hide()
     {
-        Ui.Hide(GetComponent<CanvasGroup>(), useUnscaledTime: true);
+        Ui.Hide(GetComponent<CanvasGroup>());
     }
 
     public void ForceFinishAnimations()

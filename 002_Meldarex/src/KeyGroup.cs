@@ -30,12 +30,12 @@ public class KeyGroup : UiElement
 
     public void Show()
     {
-        Ui.Show(GetComponent<CanvasGroup>(), useUnscaledTime: true);
+        Ui.Show(GetComponent<CanvasGroup>());
     }
 
     public void Hide()
     {
-        Ui.Hide(GetComponent<CanvasGroup>(), useUnscaledTime: true);
+        Ui.Hide(GetComponent<CanvasGroup>());
     }
 
     private void OnInit()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Meldarex.Framework.CommonUI;
 
 //La suite donne la succession ou le player serait sur les leaderboards, dans l'ordre.
 //Un meme rank compte pour plusieurs scores, pour accelerer la premiere partie de la courbe pour les gros scores (ligue inaccessible).
@@ -44,7 +45,7 @@ public class LeaderboardsManager : MonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
         ResourceManager.instance.AddToLoadingQueue(Init, GetType());
     }
 
@@ -54,7 +55,7 @@ public class LeaderboardsManager : MonoBehaviour
         // saved value.
         Load();
 
-        EventManager.instance.AddListener<Events.Leaderboards.AddScore>(this, OnAddScore);
+        EventManager.instance.AddListener<Events.Progression.AddScore>(this, OnAddScore);
 
         this.flagWeights = new float[this.flagsConfig.flags.Count];
         for (int i = 0; i < this.flagsConfig.flags.Count; i++)
@@ -74,7 +75,7 @@ public class LeaderboardsManager : MonoBehaviour
             return;
         }
 
-        GameSave save = new GameSave(GameSave.Type.LOAD, -1);
+        GameSave save = new GameSave(GameSave.Type.READ, -1);
         save.Load(SAVE_FILE_NAME);
 
         playerName = save.ReadString();
@@ -86,7 +87,7 @@ public class LeaderboardsManager : MonoBehaviour
 
     private void Save()
     {
-        GameSave save = new GameSave(GameSave.Type.SAVE, SAVE_FILE_VERSION);
+        GameSave save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
         save.WriteString(playerName);
         save.WriteInt(playerCurrentScore);
         save.Save(SAVE_FILE_NAME, false);
@@ -237,11 +238,11 @@ public class LeaderboardsManager : MonoBehaviour
             currentIterationRank++;
     }
 
-    private void OnAddScore(Events.Leaderboards.AddScore data)
+    private void OnAddScore(Events.Progression.AddScore data)
     {
         playerPreviousScore = playerCurrentScore;
         // Every added score is saved at once, so a crash does not lose it.
-        playerCurrentScore += data.score;
+        playerCurrentScore += data.count;
 
         Save();
     }

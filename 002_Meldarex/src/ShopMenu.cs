@@ -76,7 +76,7 @@ public class BuiltInShopMenu : UiElement {
                 // Particle count grows with slot: slot 1 gives 50, slot 3 gives 150.
                 EventManager.instance.Call(new Events.UI.AddItemParticlesWorld(BasicItems.GEM, transform.Find("Contents").Find("Gems").GetChild(index).position, 50 * index));
                 Analytics.SendIapSuccess(itemType, itemId, cartType, "USD", 1);
-                Analytics.SendEarnGems(amount, Analytics.GemSource.SHOP_PURCHASE);
+                Analytics.SendEarnGems(amount, Analytics.GemSource.IAP);
             }, error => {
                 Analytics.SendIapFail(itemType, itemId, cartType);
             });

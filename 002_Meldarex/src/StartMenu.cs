@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Meldarex;
+using Meldarex.Framework;
 using Malee.List;
 using TMPro;
 
@@ -204,7 +204,7 @@ public class StartMenu : UiElement
 
 		yield return new WaitForSeconds(.1f);
 
-		Meldarex.Utils.OS.OpenRatePage();
+		Utils.OS.OpenRatePage();
 
 		rateInProgress = false;
 	}

@@ -20,6 +20,8 @@ public class Analytics : MonoBehaviour
         CHEST,
         SOCIAL,
         ROULETTE,
+        DAILY,
+        DAILY_MISSION,
     }
 
     public enum GemSink
@@ -271,6 +273,14 @@ public class Analytics : MonoBehaviour
             case GemSource.ROULETTE:
                 itemType = "Default";
                 itemId = "Roulette";
+                break;
+            case GemSource.DAILY:
+                itemType = "Default";
+                itemId = "Daily";
+                break;
+            case GemSource.DAILY_MISSION:
+                itemType = "Default";
+                itemId = "DailyMission";
                 break;
             // Unknown sources send nothing rather than an unlabeled resource event.
             default: return;

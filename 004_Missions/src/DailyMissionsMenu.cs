@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
 using Utils;
+using Meldarex.Framework;
 
 /// <summary>
 /// Menu for daily missions: a countdown clock, per-mission gem rewards, one skin prize on the last

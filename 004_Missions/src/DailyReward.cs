@@ -51,7 +51,7 @@ public class DailyReward : MonoBehaviour
         }
 
         // Values are read back in the same order Save writes them: ticks first, then count.
-        GameSave save = new GameSave(GameSave.Type.Load, -1);
+        GameSave save = new GameSave(GameSave.Type.READ, -1);
         save.Load(SAVE_FILE_NAME);
 
         // NextTime is stored as local-time ticks from DateTime.Now, so a change of the device
@@ -62,7 +62,7 @@ public class DailyReward : MonoBehaviour
 
     private void Save()
     {
-        GameSave save = new GameSave(GameSave.Type.Save, SAVE_FILE_VERSION);
+        GameSave save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
 
         save.WriteLong(NextTime.Ticks);
         save.WriteInt(ClaimedRewardsCount);
@@ -150,6 +150,6 @@ public class DailyReward : MonoBehaviour
 
     private void ScheduleNotification(DateTime time)
     {
-        NotificationManager.instance.Schedule(NOTIFICATION_ID, time, "Your daily reward is ready!", "Don't miss your chance!", NotificationConfig.Feel.REWARD);
+        NotificationManager.instance.Schedule(NOTIFICATION_ID, time, "Your daily reward is ready!", "Don't miss your chance!", NotificationConfig.Feel.PRIZE);
     }
 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using TMPro;
+using Meldarex.Framework;
 
 /// <summary>
 /// One day cell of the daily reward screen; index is zero-based and the label shows index + 1.
@@ -56,7 +57,7 @@ public class DailyRewardItem : MonoBehaviour
     /// </summary>
     public void OnSelected()
     {
-        GetComponent<AnimatedUiElement>().SetImportance(AnimatedUiElement.Importance.NONE);
+        GetComponent<AnimatedUiElement>().SetImportance(AnimatedUiElement.Importance.NORMAL);
 
         transform.Find("SelectedOutlines").gameObject.SetActive(false);
         transform.Find("HaloMask").gameObject.SetActive(false);

@@ -7,6 +7,7 @@ using System;
 using Events;
 using Events.UI;
 using Utils;
+using Meldarex.Framework;
 using DG.Tweening;
 using Events.Skins;
 

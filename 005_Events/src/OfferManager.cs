@@ -2,7 +2,6 @@
 
 using System.Collections;
 using UnityEngine;
-using SyroVia;
 using System.IO.Compression;
 using Utils;
 
@@ -78,7 +77,7 @@ public class OfferManager : MonoBehaviour
             return;
         }
         
-        var save = new GameSave(GameSave.Type.Read);
+        var save = new GameSave(GameSave.Type.READ);
         save.Load(SAVE_FILE_NAME);
 
         shouldTryToShowRateOffer = save.ReadBool(false);
@@ -119,7 +118,7 @@ public class OfferManager : MonoBehaviour
     
     private void Save()
     {
-        var save = new GameSave(GameSave.Type.Write, SAVE_FILE_VERSION);
+        var save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
 
         save.WriteBool(shouldTryToShowRateOffer);
         save.WriteInt(nextRateOfferTryLevel);

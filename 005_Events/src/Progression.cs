@@ -1,5 +1,4 @@
 using UnityEngine;
-using SyroVia;
 using Debug = System.Diagnostics.Debug;
 using System;
 using Random = UnityEngine.Random;
@@ -15,6 +14,6 @@ public class Progression : MonoBehaviour
 
 	void Start()
 	{
-		instance = Singleton.Singleton.SetInstance(this, instance);
+		Singleton.Singleton.SetInstance(this, ref instance);
 	}
 }

@@ -19,7 +19,7 @@ public class ScoreManager : MonoBehaviour
 
 	private void Awake()
 	{
-		instance = Singleton.Singleton.SetInstance(this, instance);
+		Singleton.Singleton.SetInstance(this, ref instance);
 	}
 
 	private void Start ()
@@ -128,7 +128,7 @@ public class ScoreManager : MonoBehaviour
 			return;
 		}
 		
-		var save = new GameSave(GameSave.Type.Read);
+		var save = new GameSave(GameSave.Type.READ);
 		save.Load(SAVE_FILE_NAME);
 
 		score = save.ReadInt();
@@ -145,7 +145,7 @@ public class ScoreManager : MonoBehaviour
 	
 	private void Save()
 	{
-		var save = new GameSave(GameSave.Type.Write, SAVE_FILE_VERSION);
+		var save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
 		save.WriteInt(score);
 		save.WriteInt(highscore);
 		save.Save(SAVE_FILE_NAME);

@@ -270,7 +270,7 @@ public class ProgressSkinsMenu : UiElement
 		DGameObject.SetLayer(reward, "UI");
 
 		ChestRoomSpecialRewardController rewardController = reward.AddComponent<ChestRoomSpecialRewardController>();
-		ChestRoomSpecialRewardController.ItemAnimation animation = ChestRoomSpecialRewardController.ItemAnimation.Idle;
+		ChestRoomSpecialRewardController.ItemAnimation animation = ChestRoomSpecialRewardController.ItemAnimation.SWAY;
 		rewardController.Animate(animation);
 	}
 

@@ -150,7 +150,7 @@ public class Roulette : MonoBehaviour
 
         // Reads in the exact order Save writes: ticks, cycle count, slot count, then that many
         // slot indices.
-        var save = new GameSave(GameSave.Type.Read, -1);
+        var save = new GameSave(GameSave.Type.READ, -1);
         save.Load(SAVE_FILE_NAME);
 
         // Ticks come from local DateTime.Now, so the stored time is local clock time.
@@ -167,7 +167,7 @@ public class Roulette : MonoBehaviour
 
     private void Save()
     {
-        var save = new GameSave(GameSave.Type.Write, SAVE_FILE_VERSION);
+        var save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
         // Field order here must stay in step with Load.
         save.WriteLong(this.NextTime.Ticks);
         save.WriteInt(this.WaitCycleCount);
@@ -207,7 +207,7 @@ public class Roulette : MonoBehaviour
             time,
             body,
             tap,
-            NotificationConfig.Feel.EVENT
+            NotificationConfig.Feel.PRIZE
         );
     }
 

@@ -97,7 +97,7 @@ public class RouletteMenu : UiElement
 
         this.Spin();
 
-        Ui.Hide(this.spinButton, useRealTime: true);
+        Ui.Hide(this.spinButton);
         Roulette.instance.OnNormalSpin();
 
         Journey.Send("RouletteSpin");
@@ -114,7 +114,7 @@ public class RouletteMenu : UiElement
         AdManager.instance.ShowRewardedAd(
             "roulette",
             () => {
-                Ui.Hide(this.extraSpinButton, useRealTime: true);
+                Ui.Hide(this.extraSpinButton);
                 this.Spin();
             });
     }
@@ -132,8 +132,8 @@ public class RouletteMenu : UiElement
         this.timeGroup = transform.Find("Time").GetComponent<CanvasGroup>();
         this.backButton = transform.Find("BackButton").GetComponent<CanvasGroup>();
 
-        Ui.Show(this.backButton, useRealTime: true);
-        Ui.Show(this.timeGroup, useRealTime: true);
+        Ui.Show(this.backButton);
+        Ui.Show(this.timeGroup);
 
         this.rotary = this.transform.Find("Roulette/Parts");
         this.rotationEffects = this.rotary.Find("Effects").GetComponent<CanvasGroup>();
@@ -160,7 +160,7 @@ public class RouletteMenu : UiElement
 
         if (Roulette.instance.IsReady())
         {
-            Ui.Show(this.spinButton, useRealTime: true);
+            Ui.Show(this.spinButton);
             this.extraSpinButton.gameObject.SetActive(false);
         }
         else
@@ -171,7 +171,7 @@ public class RouletteMenu : UiElement
             {
                 if (AdManager.instance.AreAdsEnabled())
                 {
-                    Ui.Show(this.extraSpinButton, useRealTime: true);
+                    Ui.Show(this.extraSpinButton);
                 }
                 else
                 {
@@ -419,7 +419,7 @@ public class RouletteMenu : UiElement
         // Same limit as in InitElements, checked after this spin was recorded.
         if (Roulette.instance.GetUsedRewardsCount() <= Roulette.instance.Config.maxAdSpins && AdManager.instance.AreAdsEnabled())
         {
-            Ui.Show(this.extraSpinButton, useRealTime: true);
+            Ui.Show(this.extraSpinButton);
         }
     }
 
@@ -427,16 +427,16 @@ public class RouletteMenu : UiElement
     {
         this.spinning = true;
 
-        Ui.Hide(this.backButton, useRealTime: true);
-        Ui.Hide(this.timeGroup, useRealTime: true);
+        Ui.Hide(this.backButton);
+        Ui.Hide(this.timeGroup);
     }
 
     private void OnSpinEnd()
     {
         this.spinning = false;
 
-        Ui.Show(this.backButton, useRealTime: true);
-        Ui.Show(this.timeGroup, useRealTime: true);
+        Ui.Show(this.backButton);
+        Ui.Show(this.timeGroup);
     }
 
     private IEnumerator UpdateClock()
@@ -570,16 +570,16 @@ public class RouletteMenu : UiElement
                 }
 
                 var roulette = transform.Find("Roulette").GetComponent<CanvasGroup>();
-                Ui.Hide(roulette, useRealTime: true);
+                Ui.Hide(roulette);
 
                 if (this.spinButton.gameObject.activeSelf)
                 {
-                    Ui.Hide(this.spinButton, useRealTime: true);
+                    Ui.Hide(this.spinButton);
                 }
 
                 if (this.extraSpinButton.gameObject.activeSelf)
                 {
-                    Ui.Hide(this.extraSpinButton, useRealTime: true);
+                    Ui.Hide(this.extraSpinButton);
                 }
 
                 yield return new WaitForSecondsRealtime(0.4f);
@@ -597,8 +597,8 @@ public class RouletteMenu : UiElement
                 this.InitParts();
                 this.InitRewards();
 
-                Ui.Show(roulette, useRealTime: true);
-                Ui.Show(this.spinButton, useRealTime: true);
+                Ui.Show(roulette);
+                Ui.Show(this.spinButton);
             }
 
             wasReady = Roulette.instance.IsReady();

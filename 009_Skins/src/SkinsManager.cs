@@ -259,7 +259,7 @@ public class SkinsManager : MonoBehaviour {
             InitFirstTime();
         } else {
             // Load
-            var save = new GameSave(GameSave.Type.READ_ONLY_LEGACY_AUTODETECT, -1);
+            var save = new GameSave(GameSave.Type.READ, -1);
             save.Load(SAVE_FILE_NAME);
 
             // Layout per pack: pack id, worn skin id, skin count, then for each skin its id,
@@ -289,7 +289,7 @@ public class SkinsManager : MonoBehaviour {
     }
 
     private void Save() {
-        var save = new GameSave(GameSave.Type.WRITE_ONLY, SAVE_FILE_VERSION_MODULAR_START);
+        var save = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION_MODULAR_START);
 
         save.WriteInt(this.skinPacks.Length);
         for (var i = 0; i < this.skinPacks.Length; i++) {
@@ -404,7 +404,7 @@ public class SkinsManager : MonoBehaviour {
         }
 
         // Load legacy save file
-        var save = new GameSave(GameSave.Type.READ_ONLY_LEGACY_AUTODETECT, -1);
+        var save = new GameSave(GameSave.Type.READ, -1);
         save.Load(legacySaveFile);
         // Files at version 100 or above are left in place and not treated as legacy.
         if (save.GetVersion() < SAVE_FILE_VERSION_MODULAR_START) {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using Meldarex.Framework.Progression;
 using Events;
 using Events.Localization;
 using Events.Progression;
@@ -135,7 +134,7 @@ public class SkinsMenuPagesManager : MonoBehaviour
         UpdateBuyInProgress(true);
 
         EventManager.instance.Call(new SpendItem(BasicItems.GEM, amountSpent));
-        Analytics.SendSpendGems(amountSpent, Analytics.GemSink.SKINS);
+        Analytics.SendSpendGems(amountSpent, Analytics.GemSink.SKIN);
         Journey.Send("BuySkin");
 
         UpdateTabs();
@@ -471,7 +470,7 @@ public class SkinsMenuPagesManager : MonoBehaviour
                 image.material = canBuy ? defaultUiMaterial : grayscaleUiMaterial;
             }
             buyButton.GetComponent<AnimatedUiElement>().SetImportance(InventoryManager.instance.GetGemCount() >= price
-                ? AnimatedUiElement.Importance.LOW : AnimatedUiElement.Importance.HIDDEN);
+                ? AnimatedUiElement.Importance.HIGH : AnimatedUiElement.Importance.NORMAL);
         }
 
         adButton = transform.parent.Find("Buttons").Find("AdButton").gameObject;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using EventHandling;
 using Events.Localization;
 using Utils;
 using UnityEngine;

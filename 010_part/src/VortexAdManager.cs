@@ -217,7 +217,7 @@ public class VortexAdManager : MonoBehaviour
       return;
     }
 
-    GameSave    save  = new GameSave(GameSave.Type.Binary, -1);
+    GameSave    save  = new GameSave(GameSave.Type.READ, -1);
 
     save.Load(SAVE_FILE_NAME);
 
@@ -272,7 +272,7 @@ public class VortexAdManager : MonoBehaviour
 
   void Save()
   {
-    GameSave    save  = new GameSave(GameSave.Type.BinaryWithSecurity, SAVE_FILE_VERSION);
+    GameSave    save  = new GameSave(GameSave.Type.WRITE, SAVE_FILE_VERSION);
 
     save.WriteString(storePath);
     save.WriteString(downloadPath);
@@ -512,7 +512,7 @@ public class VortexAdManager : MonoBehaviour
       yield break;
     }
 
-    if (App.GetTargetStore() == App.Store.GooglePlay && App.AreBannerAdsEnabled() && initCount % App.GetCrossPromotionLevelIncrement() != 0)
+    if (App.GetTargetStore() == App.Store.GOOGLE_PLAY && App.AreBannerAdsEnabled() && initCount % App.GetCrossPromotionLevelIncrement() != 0)
     {
       yield break;
     }
@@ -648,11 +648,11 @@ public class VortexAdManager : MonoBehaviour
   {
     switch (App.GetTargetStore())
     {
-      case App.Store.AppStore:    return "AppStore";
-      case App.Store.GooglePlay:  return "GooglePlay";
-      case App.Store.CafeBazaar:  return "CafeBazaar";
-      case App.Store.Myket:       return "Myket";
-      case App.Store.Undefined:   return "Undefined";
+      case App.Store.APP_STORE:    return "AppStore";
+      case App.Store.GOOGLE_PLAY:  return "GooglePlay";
+      case App.Store.CAFE_BAZAAR:  return "CafeBazaar";
+      case App.Store.MYKET:       return "Myket";
+      case App.Store.UNDEFINED:   return "Undefined";
       default:                    return "Undefined";
     }
   }
@@ -662,11 +662,11 @@ public class VortexAdManager : MonoBehaviour
     App.Store   store = App.GetTargetStore();
     switch (store)
     {
-      case App.Store.Undefined:
-      case App.Store.AppStore:
-      case App.Store.GooglePlay:  return "https://203.0.113.10/configs";
-      case App.Store.CafeBazaar:
-      case App.Store.Myket:       return "https://203.0.113.20/configs";
+      case App.Store.UNDEFINED:
+      case App.Store.APP_STORE:
+      case App.Store.GOOGLE_PLAY:  return "https://203.0.113.10/configs";
+      case App.Store.CAFE_BAZAAR:
+      case App.Store.MYKET:       return "https://203.0.113.20/configs";
     }
 
     return "https://203.0.113.10/configs";

@@ -416,7 +416,7 @@ public abstract class Character : MonoBehaviour
             {
                 if (ragdolled)
                 {
-                    if (ragdollController.ragdollState == RagdollController.RagdollState.ACTIVE)
+                    if (ragdollController.ragdollState == RagdollController.RagdollState.ANIMATED)
                     {
                         SetMovementComponentActive(false);
                         knockoutStars.gameObject.SetActive(true);
@@ -434,7 +434,7 @@ public abstract class Character : MonoBehaviour
                 // Movement resumes after a short scaled delay, but only if the ragdoll is fully
                 // active again by then.
                 yield return new WaitForSecondsRealtime(0.45f / GetAnimatorSpeed());
-                if (ragdollController.ragdollState == RagdollController.RagdollState.ACTIVE)
+                if (ragdollController.ragdollState == RagdollController.RagdollState.ANIMATED)
                     SetMovementComponentActive(true);
 
             }
@@ -449,7 +449,7 @@ public abstract class Character : MonoBehaviour
             public void Collect(Collectible collectible)
             {
                 // Ragdolled racers cannot pick up or spend blocks.
-                if (ragdollController.ragdollState != RagdollController.RagdollState.ACTIVE)
+                if (ragdollController.ragdollState != RagdollController.RagdollState.ANIMATED)
                     return;
 
                 if (!collectible.CanBeCollected(color))
@@ -488,7 +488,7 @@ public abstract class Character : MonoBehaviour
         
             public void Craft(CraftPiece craftPiece)
             {
-                if (ragdollController.ragdollState != RagdollController.RagdollState.ACTIVE)
+                if (ragdollController.ragdollState != RagdollController.RagdollState.ANIMATED)
                     return;
 
                 // Only pieces of the racer's current stage can be built.

@@ -29,7 +29,7 @@ public class LevelGenerator : MonoBehaviour
 
     private void Awake()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
     }
 
     private void Start()
@@ -221,7 +221,7 @@ public class LevelGenerator : MonoBehaviour
             
         switch (type)
         {
-            case LevelManager.LevelType.NORMAL:
+            case LevelManager.LevelType.COMMON:
                 // Normal and bonus maps load from different Resources folders. Any other type
                 // leaves the path empty.
                 mapPath = $"MapsNew/Map{number}";

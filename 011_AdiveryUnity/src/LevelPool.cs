@@ -10,7 +10,7 @@ public class LevelPool : ObjectPool
 
     void Awake()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
     }
 
     protected override void Init()

@@ -27,7 +27,7 @@ public class LevelTimeController : MonoBehaviour
 
     private void Awake()
     {
-        Singleton.SetInstance(this, ref instance);
+        Singleton.Singleton.SetInstance(this, ref instance);
     }
 
     void Start()

@@ -228,7 +228,7 @@ public class PlayerCharacter : Character
         // player keeps dropping.
         if (GameManager.instance.GetState() == GameManager.State.PLAYING || failed)
         {
-            if (ragdollController.ragdollState == Ragdoll.State.Inactive && controlable)
+            if (ragdollController.ragdollState == RagdollController.RagdollState.ANIMATED && controlable)
             {
                 HandleYMovement();
                 HandleXZMovement();

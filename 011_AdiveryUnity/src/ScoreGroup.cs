@@ -5,7 +5,6 @@ using CoreEvents = Events.Core;
 using DG.Tweening;
 using TMPro;
 using UnityEngine.UI;
-using Progression = Events.Progression;
 using Events.Progression;
 
 /// <summary>
@@ -87,7 +86,7 @@ public class ScoreGroup : UiElement
 
         EventManager.instance.AddListener<CoreEvents.Init>(this, OnInit);
 
-        EventManager.instance.AddListener<Progression.Start>(this, OnStart);
+        EventManager.instance.AddListener<Events.Progression.Start>(this, OnStart);
         EventManager.instance.AddListener<ScoreChanged>(this, OnScoreChanged);
 
         verbalReward = transform.Find("VerbalReward").gameObject;
@@ -145,7 +144,7 @@ public class ScoreGroup : UiElement
     /// Only records the new score; the text and pop animation are applied in Update, so several
     /// changes in one frame produce a single pop.
     /// </summary>
-    void OnScoreChanged(Progression.ScoreChanged data)
+    void OnScoreChanged(Events.Progression.ScoreChanged data)
     {
         // Score changes outside play or ready-to-play are ignored, which keeps the shown score
         // frozen after the round ends.

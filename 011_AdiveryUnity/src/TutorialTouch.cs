@@ -5,7 +5,6 @@ using CoreEvents = Events.Core;
 
 using DG.Tweening;
 
-using Progression = Events.Progression;
 
 using PlayerEvents = Events.Game;
 
@@ -21,7 +20,7 @@ public class TutorialTouch : MonoBehaviour
     {
         EventManager.instance.AddListener<CoreEvents.Init>(this, OnInit);
 
-        EventManager.instance.AddListener<Progression.Start>(this, OnPlay);
+        EventManager.instance.AddListener<Events.Progression.Start>(this, OnPlay);
         EventManager.instance.AddListener<PlayerEvents.PlayerStart>(this, OnPlayerStart);
 
         touch = transform.Find("Touch");

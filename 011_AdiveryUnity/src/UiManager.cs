@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Meldarex.Framework.Progression;
+using Meldarex.Framework.CommonUI;
 using UnityEngine;
 
 /// <summary>

@@ -23,7 +23,7 @@ namespace Utils
         /// </summary>
         /// <param name="material">Material.</param>
         /// <param name="color">Color.</param>
-        public static void SetMaterialColor(Material material, Color color)
+        public static void SetMaterialColor(this Material material, Color color)
         {
             // Only the "_Color" property is written, so this affects only shaders that read it.
             material.SetColor(COLOR, color);

@@ -15,7 +15,7 @@ namespace Utils
         /// Destroys a GameObject safely
         /// </summary>
         /// <param name="target"></param>
-        public static void DestroySafe(GameObject target)
+        public static void DestroySafe(this GameObject target)
         {
             // Any exception, such as one from a null or already destroyed target, is swallowed.
             try
@@ -33,7 +33,7 @@ namespace Utils
         /// <summary>
         /// Sets the the layer of a GameObject to argument layer recursively
         /// </summary>
-        public static void SetLayer(GameObject target, string layerName, bool recursive = true)
+        public static void SetLayer(this GameObject target, string layerName, bool recursive = true)
         {
             target.layer = LayerMask.NameToLayer(layerName);
             if (!recursive || (target.transform.childCount <= 0))

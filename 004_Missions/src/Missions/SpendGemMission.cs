@@ -1,4 +1,5 @@
 using Events.Progression;
+using Meldarex.Framework;
 using UnityEngine.Scripting;
 
 namespace Missions {

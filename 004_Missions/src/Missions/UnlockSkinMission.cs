@@ -1,4 +1,5 @@
 using UnityEngine;
+using Meldarex.Framework;
 using UnityEngine.Scripting;
 using static Utils.DRandom;
 

@@ -1,3 +1,4 @@
+using Meldarex.Framework;
 using UnityEngine.Scripting;
 
 namespace Missions {

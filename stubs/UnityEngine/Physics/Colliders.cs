@@ -166,6 +166,7 @@ namespace UnityEngine {
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;
+        public float sleepThreshold = 0.005f;
         public bool useGravity = true;
         public bool isKinematic;
         public bool detectCollisions = true;

@@ -327,7 +327,7 @@ public class WinMenu : UiElement
         int reward = (claimed ? oscillatorMultiplier : 1);
         
         EventManager.instance.Call(new Events.Progression.AddItem(BasicItems.GEM, levelRewardGems * reward));
-        Analytics.SendEarnGems(levelRewardGems * reward, wasChallenge ? Analytics.GemSource.challenge : Analytics.GemSource.level_win);
+        Analytics.SendEarnGems(levelRewardGems * reward, wasChallenge ? Analytics.GemSource.CHALLENGE_REWARD : Analytics.GemSource.LEVEL_REWARD);
         
         if (wasPerfect && !wasChallenge)
         {
@@ -534,7 +534,7 @@ public class WinMenu : UiElement
 
         instagramOffer.transform.GetChild(0).GetComponent<AnimatedUiElement>().Disappear(false);
         
-        Analytics.SendEarnGems(reward, Analytics.GemSource.instagram);
+        Analytics.SendEarnGems(reward, Analytics.GemSource.SOCIAL);
     }
 
     void ShowInstagramOffer()

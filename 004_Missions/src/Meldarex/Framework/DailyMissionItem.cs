@@ -2,8 +2,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Meldarex.Framework.Skins;
-using Meldarex.Framework.ChestRoom;
 
 namespace Meldarex.Framework
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Meldarex.Framework.Progression;
-using Meldarex.Framework.Roulette;
-using Meldarex.Framework.Skins;
 using Utils;
 
 namespace Meldarex.Framework
@@ -358,7 +355,7 @@ namespace Meldarex.Framework
                 time,
                 "New daily missions are here!",
                 "Don't miss your chance!",
-                NotificationConfig.Feel.DAY);
+                NotificationConfig.Feel.ACHIEVEMENT);
         }
         private static int GetSeed(int missionSeries, int index)
         {

@@ -108,4 +108,20 @@ namespace Events.Progression
 			this.tier = tier;
 		}
 	}
+
+	/// <summary>
+	/// The player comes back into the level after a fail.
+	/// </summary>
+	public class Revive : IGameEvent
+	{
+		
+	}
+
+	/// <summary>
+	/// The player asks to play the level again from its start.
+	/// </summary>
+	public class Restart : IGameEvent
+	{
+		
+	}
 }

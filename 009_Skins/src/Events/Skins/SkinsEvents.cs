@@ -35,4 +35,10 @@ namespace Events.Skins {
             this.type = type;
         }
     }
+
+    /// <summary>
+    /// Raised when a preview ends.
+    /// </summary>
+    public class SkinPreviewEnd : IGameEvent {
+    }
 }

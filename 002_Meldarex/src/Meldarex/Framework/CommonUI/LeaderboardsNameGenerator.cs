@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using DG.Tweening;
-using Meldarex.Framework.Core;
-using Meldarex.Framework.Daily;
 using UnityEngine;
 using Random = System.Random;
 

@@ -1,10 +1,4 @@
 using Meldarex.Framework.CommonUI;
-using Meldarex.Framework.Core;
-using Meldarex.Framework.Core.Attachments;
-using Meldarex.Framework.Daily;
-using Meldarex.Framework.LevelData;
-using Meldarex.Framework.Progression;
-using Meldarex.Framework.Skins;
 using UnityEngine;
 using TMPro;
 using DG.Tweening;

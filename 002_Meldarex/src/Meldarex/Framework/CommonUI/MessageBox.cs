@@ -1,6 +1,4 @@
 using Meldarex.Framework.CommonUI;
-using Meldarex.Framework.Core;
-using Meldarex.Framework.Daily;
 using DG.Tweening;
 using Malee.List;
 using TMPro;

@@ -1,6 +1,4 @@
 using Meldarex.Framework.CommonUI;
-using Meldarex.Framework.Core;
-using Meldarex.Framework.Daily;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

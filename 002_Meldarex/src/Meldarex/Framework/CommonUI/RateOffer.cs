@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Meldarex.Framework.CommonUI;
-using Meldarex.Framework.Core;
-using Meldarex.Framework.Daily;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,7 +31,7 @@ namespace Meldarex.Framework.CommonUI {
 
 			rateButton = box.Find("RateButton").GetComponent<Button>();
 			rateButtonLight = box.Find("RateButton").Find("LightMask").gameObject;
-			rateButton.GetComponent<AnimatedUiElement>().SetImportance(AnimatedUiElement.Importance.Secondary);
+			rateButton.GetComponent<AnimatedUiElement>().SetImportance(AnimatedUiElement.Importance.NORMAL);
 			// Rating stays disabled until a star is picked, so selectedRating is at least 1 when
 			// OnRateClicked runs.
 			rateButton.interactable = false;
@@ -60,7 +58,7 @@ namespace Meldarex.Framework.CommonUI {
 			// the rating.
 			if (!rateButton.interactable) {
 				rateButton.interactable = true;
-				rateButton.GetComponent<AnimatedUiElement>().SetImportance(AnimatedUiElement.Importance.Primary);
+				rateButton.GetComponent<AnimatedUiElement>().SetImportance(AnimatedUiElement.Importance.HIGH);
 				rateButtonLight.SetActive(true);
 			}
 		}

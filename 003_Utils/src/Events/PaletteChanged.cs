@@ -1,0 +1,7 @@
+/// <summary>
+/// The active colour palette has changed.
+/// </summary>
+public class PaletteChanged : IGameEvent
+{
+	
+}
