@@ -46,6 +46,27 @@ namespace UnityEngine {
 
         internal static string SceneName(int handle) => sceneNames.TryGetValue(handle, out var n) ? n : "";
 
+        /// <summary>
+        /// Builds an asset, such as a prefab: its objects belong to no scene, get no callbacks and are
+        /// found by no lookup; Instantiate makes live copies of it.
+        /// </summary>
+        public static T BuildAsset<T>(Func<T> build) where T : Object {
+            deferActivation++;
+            T asset;
+            try {
+                asset = build();
+            }
+            finally {
+                deferActivation--;
+            }
+            var root = asset as GameObject ?? (asset as Component)?.gameObject;
+            if (root != null) {
+                foreach (var go in Subtree(root)) registered.Remove(go);
+                gameObjects.RemoveAll(g => !registered.Contains(g));
+            }
+            return asset;
+        }
+
         /// <summary>Loads a scene at once, as the player loads the first scene of the build.</summary>
         public static void LoadFirstScene(string name) => LoadSceneNow(name);
 
