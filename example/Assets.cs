@@ -15,6 +15,7 @@ namespace Example
         {
             Engine.RegisterResource("Configs/MusicConfig", Music());
             Engine.RegisterResource("Configs/PaletteConfig", Config<PaletteConfig>("PaletteConfig.json"));
+            LevelScene.RegisterResources();
         }
 
         public static Material Material(string name, Color? color = null) =>
