@@ -227,6 +227,7 @@ public class AbTest : MonoBehaviour
 
     private void Start()
     {
+        ResourceManager.instance.AddToLoadingQueue(Initialize, GetType());
         EventManager.instance.AddListener<Events.Core.Init>(this, OnInit);
     }
 

@@ -867,7 +867,7 @@ public class IapManager : MonoBehaviour
     {
         try
         {
-            UiManagerBase.main.Invoke("OnIapRequested");
+            UiManagerBase.main.Invoke("OnAdRequested");
         }
         catch (Exception e)
         {
@@ -879,7 +879,7 @@ public class IapManager : MonoBehaviour
     {
         try
         {
-            UiManagerBase.main.Invoke("OnIapRequestOver");
+            UiManagerBase.main.Invoke("OnAdRequestOver");
         }
         catch (Exception e)
         {

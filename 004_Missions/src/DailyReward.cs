@@ -17,6 +17,11 @@ public class DailyReward : MonoBehaviour
     public DateTime NextTime { get; private set; }
     public int ClaimedRewardsCount { get; private set; }
 
+    private void Start()
+    {
+        ResourceManager.instance.AddToLoadingQueue(Init, GetType());
+    }
+
     private void Init()
     {
         CheckConfig();

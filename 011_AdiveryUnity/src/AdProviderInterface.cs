@@ -20,6 +20,9 @@ public class AdProviderInterface : AdProviderInterfaceBase {
     private string shownRewardedZone;
 
     private BannerAd bannerAd;
+    private string bannerZone;
+    private Action<string> bannerSuccessCallback;
+    private Action<string, AdManager.AdError> bannerFailureCallback;
 
     private const string ADIVERY_APP_ID = "YOUR_ADIVERY_APP_ID";
 
@@ -110,9 +113,8 @@ public class AdProviderInterface : AdProviderInterfaceBase {
             rewardedSuccessCallback = null;
             rewardedAdFailureCallback = null;
             rewardedAdIncompleteCallback = null;
-            // Set to empty rather than null, so a later close event still calls the rewarded
-            // callbacks, now cleared.
-            shownRewardedZone = "";
+            // Null, as after an interstitial, so a later close event calls no cleared callback.
+            shownRewardedZone = null;
             Debug.LogError("Rewarded ad not ready to show"); failureCallback(internalZoneName);
         }
     }
@@ -160,6 +162,9 @@ public class AdProviderInterface : AdProviderInterfaceBase {
             bannerAd.Destroy();
             bannerAd = null;
         }
+        bannerZone = zone;
+        bannerSuccessCallback = successCallback;
+        bannerFailureCallback = failureCallback;
         // bannerAd is always null here, so a new banner is created on every call; it shows once
         // loaded.
         if (zoneLoadRequested[zone] == false || bannerAd == null) {
@@ -174,6 +179,7 @@ public class AdProviderInterface : AdProviderInterfaceBase {
     private void OnBannerAdLoaded(object caller, EventArgs args) {
         if (bannerAd != null) {
             bannerAd.Show();
+            bannerSuccessCallback(bannerZone);
         }
     }
 
@@ -210,6 +216,9 @@ public class AdProviderInterface : AdProviderInterfaceBase {
 
     private void OnAdiveryError(object caller, AdiveryError error) {
         Debug.LogError("Adivery placement: " + error.PlacementId + " Error: " + error.Reason);
+        if (bannerFailureCallback != null && error.PlacementId == ADIVERY_AD_ZONE_ID_BOTTOM_BANNER) {
+            bannerFailureCallback(bannerZone, AdManager.AdError.TRY_LATER);
+        }
     }
 
     private static decimal GetImpressionRevenueUsd(string zone) {

@@ -263,6 +263,40 @@ public class UiManager : UiManagerBase
         Hide<DailyMissionsMenu>();
     }
 
+    public void ShowDailyRewardMenu()
+    {
+        Hide<StartMenu>();
+        Hide<LevelNumberIndicator>();
+        if (keyGroup.IsShowing()) keyGroup.Hide();
+        VortexAdManager.instance.HideAd();
+        Show<DailyRewardMenu>(true);
+    }
+
+    public void HideDailyRewardMenu()
+    {
+        ShowStartMenu(0f);
+        Show<LevelNumberIndicator>();
+        if (!keyGroup.IsShowing()) keyGroup.Show();
+        VortexAdManager.instance.ShowAd();
+        Hide<DailyRewardMenu>();
+    }
+
+    public void ShowShop()
+    {
+        Hide<StartMenu>();
+        Hide<LevelNumberIndicator>();
+        Show<BuiltInShopMenu>();
+        VortexAdManager.instance.HideAd();
+    }
+
+    public void HideShop()
+    {
+        ShowStartMenu(0f);
+        Show<LevelNumberIndicator>();
+        Hide<BuiltInShopMenu>();
+        VortexAdManager.instance.ShowAd();
+    }
+
     private void ShowWinMenu(Events.Progression.Win data)
     {
         if (hasProgressBar) Hide<ProgressBar>(true, false);

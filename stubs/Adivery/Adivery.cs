@@ -78,6 +78,10 @@ namespace AdiveryUnity {
             shownAds.Add(placementId);
         }
 
+        internal static void ReportError(AdiveryError error) {
+            foreach (var l in listeners.ToArray()) l.RaiseError(error);
+        }
+
         //======================================================================
         // Test controls
         //======================================================================
@@ -230,7 +234,10 @@ namespace AdiveryUnity {
         internal void Tick(double now) {
             if (isDestroyed || now < loadAt) return;
             loadAt = double.MaxValue;
-            if (Adivery.IsFailing(placementId)) return;
+            if (Adivery.IsFailing(placementId)) {
+                Adivery.ReportError(new AdiveryError { PlacementId = placementId, Reason = "No ad available" });
+                return;
+            }
             isLoaded = true;
             OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }

@@ -19,6 +19,7 @@ namespace UnityEngine {
         static readonly Dictionary<int, string> sceneNames = new Dictionary<int, string>();
         static readonly List<AsyncOperation> sceneLoads = new List<AsyncOperation>();
         static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
+        static readonly List<ScriptableObject> scriptableObjects = new List<ScriptableObject>();
         internal static int activeSceneHandle;
         static int nextSceneHandle = 1;
         static int deferActivation;
@@ -41,6 +42,11 @@ namespace UnityEngine {
         internal static Object LoadResource(string path) => resources.TryGetValue(path, out var o) ? o : null;
 
         internal static IEnumerable<Object> AllResources() => resources.Values;
+
+        /// <summary>The ScriptableObjects in memory: the ones created, until the next reset.</summary>
+        internal static void RegisterScriptableObject(ScriptableObject so) => scriptableObjects.Add(so);
+
+        internal static IEnumerable<ScriptableObject> LoadedScriptableObjects() => scriptableObjects.Where(s => !s.destroyed).ToArray();
 
         internal static bool HasScene(string name) => sceneBuilders.ContainsKey(name);
 
@@ -82,6 +88,7 @@ namespace UnityEngine {
             sceneNames.Clear();
             sceneLoads.Clear();
             resources.Clear();
+            scriptableObjects.Clear();
             activeSceneHandle = 0;
             deferActivation = 0;
             fixedAccumulator = 0;

@@ -126,6 +126,9 @@ namespace UnityEngine {
 
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) {
             var result = new List<Object>();
+            foreach (var so in Engine.LoadedScriptableObjects()) {
+                if (type.IsInstanceOfType(so)) result.Add(so);
+            }
             foreach (var go in Engine.AllGameObjects()) {
                 if (!includeInactive && !go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) result.Add(go);

@@ -33,6 +33,7 @@ namespace UnityEngine {
             var so = (ScriptableObject)Activator.CreateInstance(type);
             Serializer.InitSerializedFields(so);
             so.name = type.Name;
+            Engine.RegisterScriptableObject(so);
             Messages.CallScriptable(so, "Awake");
             Messages.CallScriptable(so, "OnEnable");
             return so;

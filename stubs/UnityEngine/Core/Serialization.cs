@@ -173,6 +173,7 @@ namespace UnityEngine {
             var copy = (ScriptableObject)Activator.CreateInstance(source.GetType());
             CopyFields(source, copy, null);
             copy.name = source.name + "(Clone)";
+            Engine.RegisterScriptableObject(copy);
             return copy;
         }
     }
