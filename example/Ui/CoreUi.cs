@@ -12,10 +12,11 @@ namespace Example
     /// </summary>
     public static partial class CoreUi
     {
+        /// <summary>
+        /// GameScene's part. The managers are not here: see BuildManagers, which StartupScene calls.
+        /// </summary>
         public static void Build(Transform canvas, Transform managers)
         {
-            BuildManagers(managers);
-
             // The HUD, drawn under the menus.
             BuildTutorialTouch(canvas);
             BuildProgressBar(canvas);
@@ -26,7 +27,7 @@ namespace Example
             var timeCount = BuildTimeCount(canvas);
             BuildVerbalReward(canvas);
             BuildInGameMenu(canvas);
-            BuildStartMenu(canvas);
+            var startMenu = BuildStartMenu(canvas);
             BuildInventory(canvas);
             BuildVortexAd(canvas);
 
@@ -34,7 +35,7 @@ namespace Example
             BuildWinMenu(canvas);
             BuildBonusWinMenu(canvas);
             BuildFailMenu(canvas);
-            BuildSettingsMenu(canvas);
+            BuildSettingsMenu(canvas, startMenu);
             BuildShopMenu(canvas);
             BuildRateOffer(canvas);
             BuildNoAdsOffer(canvas);
@@ -50,15 +51,21 @@ namespace Example
         // Managers
         //======================================================================
 
-        /// <summary>InventoryManager, ScoreManager, OfferManager, LeaderboardsManager, CommonUi and VortexAdManager.</summary>
-        static void BuildManagers(Transform managers)
+        /// <summary>
+        /// InventoryManager, ScoreManager, OfferManager, LeaderboardsManager, CommonUi and
+        /// VortexAdManager, for StartupScene's root that survives the load of GameScene: their Start
+        /// queues Init on ResourceManager's loading queue, which runs once, before GameScene loads
+        /// (ResourceManager.cs:106,217). LeaderboardsManager's Init reads CommonUi's config, so
+        /// CommonUi goes first.
+        /// </summary>
+        public static void BuildManagers(Transform framework)
         {
-            Obj("InventoryManager", managers, typeof(InventoryManager));
-            Obj("ScoreManager", managers, typeof(ScoreManager));
-            Obj("OfferManager", managers, typeof(OfferManager));
-            Add<LeaderboardsManager>(Obj("LeaderboardsManager", managers), ("flagsConfig", FlagsConfig()));
-            Add<CommonUi>(Obj("CommonUi", managers), ("config", Config<CommonUiConfig>("Ui/CommonUiConfig.json")));
-            Add<VortexAdManager>(Obj("VortexAdManager", managers), ("config", Config<VortexConfig>("Ui/VortexConfig.json")));
+            Add<CommonUi>(Obj("CommonUi", framework), ("config", Config<CommonUiConfig>("Ui/CommonUiConfig.json")));
+            Obj("InventoryManager", framework, typeof(InventoryManager));
+            Obj("ScoreManager", framework, typeof(ScoreManager));
+            Obj("OfferManager", framework, typeof(OfferManager));
+            Add<LeaderboardsManager>(Obj("LeaderboardsManager", framework), ("flagsConfig", FlagsConfig()));
+            Add<VortexAdManager>(Obj("VortexAdManager", framework), ("config", Config<VortexConfig>("Ui/VortexConfig.json")));
         }
 
         /// <summary>The weights come from JSON; each flag gets a blank sprite.</summary>
