@@ -659,6 +659,11 @@ public class VortexAdManager : MonoBehaviour
 
   static string GetVortexUrl()
   {
+    if (false == string.IsNullOrEmpty(instance.config.ServerUrl))
+    {
+      return instance.config.ServerUrl;
+    }
+
     App.Store   store = App.GetTargetStore();
     switch (store)
     {

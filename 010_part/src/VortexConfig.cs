@@ -21,6 +21,12 @@ public class VortexConfig : ScriptableObject
   [SerializeField]
   VortexAdManager.VortexAdData[] defaultAdData;
 
+  // Server address; when set, it replaces the fixed address of the target store.
+  [SerializeField]
+  string                    serverUrl;
+
+  public string             ServerUrl { get { return serverUrl; } }
+
   public string             DefaultStorePath { get { return defaultStorePath; } }
   
   public string             DefaultDownloadPath { get { return defaultDownloadPath; } }
