@@ -27,7 +27,7 @@ namespace Example
             CoreUi.Build(canvas, managers);
             FeatureUi.Build(canvas, managers);
 
-            Add<UiManager>(ui, ("hasGemGroup", true), ("hasKeyGroup", true), ("hasScoreGroup", true), ("hasProgressBar", true));
+            Add<UiManager>(ui, ("hasGemGroup", true), ("hasKeyGroup", true), ("hasScoreGroup", false), ("hasProgressBar", false));
         }
     }
 }

@@ -127,7 +127,7 @@ namespace Example
             if (button == null) return path + " is not a button";
             if (!go.activeInHierarchy || !button.IsInteractable()) return path + " is not pressable now";
             button.onClick.Invoke();
-            Engine.Frame();
+            Engine.Frames(30);
             return "pressed " + path;
         }
 

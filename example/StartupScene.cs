@@ -56,6 +56,10 @@ namespace Example
             BuildAudio(f);
             BuildNoInternetOverlay(f);
             BuildToasts(f);
+            // The game's managers that queue their Init in the loading queue live here too.
+            LevelScene.BuildStartup(f);
+            FeatureUi.BuildStartup(f);
+            CoreUi.BuildStartup(f);
 
             Obj("StartupManager", (Transform)null, typeof(StartupManager));
             BuildLoadingScreen();

@@ -45,8 +45,9 @@ public static class Ui
         }
         else
         {
-            // Use a dummy tween so that we can get an OnComplete callback and hide the UI after the animations are over
-            DOTween.To(() => 0f, (x) => {}, 0f, 0.2f).SetUpdate(true).OnComplete(() => FadeOut(group, 1000));
+            // Use a dummy tween so that we can get an OnComplete callback and hide the UI after the animations are over.
+            // It targets the group, so a Show before it ends kills it with the group's tweens.
+            DOTween.To(() => 0f, (x) => {}, 0f, 0.2f).SetTarget(group).SetUpdate(true).OnComplete(() => FadeOut(group, 1000));
 
         }
 

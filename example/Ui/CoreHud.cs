@@ -114,16 +114,45 @@ namespace Example
 
         /// <summary>
         /// InventoryEffectsManager clones the first child of "GemParticleSystems" and of "GemForceFields"
-        /// into its pool; "KeyParticles" and "KeyForceField" fly a key to the counter.
+        /// into its pool; "KeyParticles" and "KeyForceField" fly a key to the counter. The systems only
+        /// emit when told to, and their force fields pull the particles up to the counters, where the
+        /// manager absorbs them (at or above the field's height).
         /// </summary>
         static void BuildInventoryEffects(Transform canvas)
         {
-            var effects = UiObj("InventoryEffects", canvas).transform;
-            Obj("GemParticles", UiObj("GemParticleSystems", effects).transform, typeof(ParticleSystem));
-            Obj("GemForceField", UiObj("GemForceFields", effects).transform, typeof(ParticleSystemForceField));
-            Obj("KeyParticles", effects, typeof(ParticleSystem));
-            Obj("KeyForceField", effects, typeof(ParticleSystemForceField));
+            var effects = Obj("InventoryEffects", canvas).transform;
+            var gemFields = Obj("GemForceFields", effects).transform;
+            gemFields.localPosition = new Vector3(-1.5f, 4f, 0);
+            CounterField("GemForceField", gemFields);
+            EffectParticles("GemParticles", Obj("GemParticleSystems", effects).transform);
+            var keyField = CounterField("KeyForceField", effects);
+            keyField.transform.localPosition = new Vector3(1.5f, 4f, 0);
+            EffectParticles("KeyParticles", effects).externalForces.AddInfluence(keyField);
             effects.gameObject.AddComponent<InventoryEffectsManager>();
+        }
+
+        static ParticleSystem EffectParticles(string name, Transform parent)
+        {
+            var particles = Obj(name, parent).AddComponent<ParticleSystem>();
+            var main = particles.main;
+            main.playOnAwake = false;
+            main.startSpeed = 0f;
+            main.startLifetime = 4f;
+            main.useUnscaledTime = true;
+            var emission = particles.emission;
+            emission.enabled = false;
+            var forces = particles.externalForces;
+            forces.enabled = true;
+            return particles;
+        }
+
+        static ParticleSystemForceField CounterField(string name, Transform parent)
+        {
+            var field = Obj(name, parent).AddComponent<ParticleSystemForceField>();
+            field.endRange = 100f;
+            field.gravity = 30f;
+            field.drag = 2f;
+            return field;
         }
 
         //======================================================================

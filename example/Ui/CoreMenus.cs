@@ -76,6 +76,7 @@ namespace Example
             var locked = UiObj("Lock", go.transform, typeof(Image));
             Text("Text", locked.transform);
             locked.SetActive(false);
+            if (name == "ChallengesButton") FeatureUi.ChallengesBadge(go.transform);
         });
 
         //======================================================================

@@ -13,7 +13,7 @@ namespace Example
     public static partial class CoreUi
     {
         /// <summary>
-        /// GameScene's part. The managers are not here: see BuildManagers, which StartupScene calls.
+        /// GameScene's part. The managers are not here: see BuildStartup, which StartupScene calls.
         /// </summary>
         public static void Build(Transform canvas, Transform managers)
         {
@@ -58,7 +58,7 @@ namespace Example
         /// (ResourceManager.cs:106,217). LeaderboardsManager's Init reads CommonUi's config, so
         /// CommonUi goes first.
         /// </summary>
-        public static void BuildManagers(Transform framework)
+        public static void BuildStartup(Transform framework)
         {
             Add<CommonUi>(Obj("CommonUi", framework), ("config", Config<CommonUiConfig>("Ui/CommonUiConfig.json")));
             Obj("InventoryManager", framework, typeof(InventoryManager));

@@ -17,6 +17,42 @@ namespace UnityEngine {
     /// </summary>
     public class Animator : Behaviour {
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
+        static readonly List<Animator> playing = new List<Animator>();
+
+        static Animator() {
+            Engine.Updated += PoseAll;
+            Engine.Resetting += playing.Clear;
+        }
+
+        /// <summary>
+        /// The rig at rest: the local pose of every bone with a Rigidbody, taken when the animator is
+        /// first enabled. Each frame an enabled animator puts its bones back in that pose, as an
+        /// animation would; a disabled one (a ragdoll) leaves them to physics.
+        /// </summary>
+        List<(Transform bone, Vector3 position, Quaternion rotation)> restPose;
+
+        internal override void EngineEnabled() {
+            if (restPose == null) {
+                restPose = new List<(Transform, Vector3, Quaternion)>();
+                foreach (var body in GetComponentsInChildren<Rigidbody>(true)) {
+                    restPose.Add((body.transform, body.transform.localPosition, body.transform.localRotation));
+                }
+            }
+            if (!playing.Contains(this)) playing.Add(this);
+        }
+
+        internal override void EngineDisabled() => playing.Remove(this);
+
+        static void PoseAll() {
+            foreach (var animator in playing.ToArray()) {
+                if (animator.destroyed) continue;
+                foreach (var (bone, position, rotation) in animator.restPose) {
+                    if (bone == null) continue;
+                    bone.localPosition = position;
+                    bone.localRotation = rotation;
+                }
+            }
+        }
 
         Dictionary<int, bool> bools = new Dictionary<int, bool>();
         Dictionary<int, float> floats = new Dictionary<int, float>();

@@ -202,7 +202,7 @@ namespace UnityEngine {
         public void WakeUp() { }
 
         /// <summary>One step: gravity, drag, and a stop on the first solid surface below.</summary>
-        internal void Step(float dt) {
+        internal void Step(float dt, Vector3 startPosition, Quaternion startRotation) {
             if (isKinematic || !gameObject.activeInHierarchy) return;
             if (useGravity) velocity += Physics.gravity * dt;
             velocity *= Mathf.Clamp01(1f - drag * dt);
@@ -211,7 +211,7 @@ namespace UnityEngine {
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) move.x = 0;
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) move.y = 0;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) move.z = 0;
-            var pos = transform.position;
+            var pos = startPosition;
             if (move.y < 0f && Physics.GroundBelow(pos + Vector3.up * 0.05f, -move.y + 0.05f, transform, out float groundY)) {
                 move.y = groundY - pos.y;
                 velocity = new Vector3(velocity.x * 0.8f, 0f, velocity.z * 0.8f);
@@ -219,7 +219,10 @@ namespace UnityEngine {
             }
             transform.position = pos + move;
             if ((constraints & RigidbodyConstraints.FreezeRotation) != RigidbodyConstraints.FreezeRotation && angularVelocity.sqrMagnitude > 1e-6f) {
-                transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * Mathf.Rad2Deg * dt, angularVelocity.normalized) * transform.rotation;
+                transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * Mathf.Rad2Deg * dt, angularVelocity.normalized) * startRotation;
+            }
+            else {
+                transform.rotation = startRotation;
             }
         }
     }

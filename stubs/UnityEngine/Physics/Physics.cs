@@ -203,8 +203,14 @@ namespace UnityEngine {
         // Simulation
         //======================================================================
 
+        /// <summary>
+        /// Bodies move in world space: each starts from where it was before any body of this step
+        /// moved, so a body under a moving parent is not carried along as well.
+        /// </summary>
         internal static void Simulate(float dt) {
-            foreach (var body in Object.FindObjectsOfType<Rigidbody>()) body.Step(dt);
+            var bodies = Object.FindObjectsOfType<Rigidbody>();
+            var starts = bodies.Select(b => (b.transform.position, b.transform.rotation)).ToArray();
+            for (int i = 0; i < bodies.Length; i++) bodies[i].Step(dt, starts[i].position, starts[i].rotation);
             UpdateTriggers();
         }
 
@@ -213,15 +219,17 @@ namespace UnityEngine {
             var active = colliders.Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
             var boxes = active.Select(c => (collider: c, bounds: c.bounds)).OrderBy(e => e.bounds.min.x).ToArray();
             var now = new HashSet<(Collider, Collider)>();
+            var dynamic = new Dictionary<Collider, bool>();
+            bool IsDynamic(Collider c) => dynamic.TryGetValue(c, out var d) ? d : dynamic[c] = c.IsDynamic;
             for (int i = 0; i < boxes.Length; ++i) {
                 var (a, ab) = boxes[i];
                 for (int j = i + 1; j < boxes.Length && boxes[j].bounds.min.x <= ab.max.x; ++j) {
                     var (b, bb) = boxes[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    if (!a.IsDynamic && !b.IsDynamic) continue;
+                    if (!ab.Intersects(bb)) continue;
+                    if (!IsDynamic(a) && !IsDynamic(b)) continue;
                     var ra = a.attachedRigidbody;
                     if (ra != null && ra == b.attachedRigidbody) continue;
-                    if (!ab.Intersects(bb)) continue;
                     now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
                 }
             }

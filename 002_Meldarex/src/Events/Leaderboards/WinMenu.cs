@@ -496,7 +496,7 @@ public class WinMenu : UiElement
         Ui.Show(noAdsOffer, false, true, 1f);
     }
     
-    void OnNoAdsPurchased(object data)
+    void OnNoAdsPurchased()
     {
         // The event can arrive before OnShow has looked up the offer, so a null check is needed.
         if (noAdsOffer != null && noAdsOffer.gameObject.activeSelf)
