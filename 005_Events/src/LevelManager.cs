@@ -57,6 +57,7 @@ public class LevelManager : MonoBehaviour {
 		EventManager.instance.AddListener<Events.Core.PreInit>(this, OnPreInit);
 		EventManager.instance.AddListener<Events.Progression.Win>(this, OnWin);
 		EventManager.instance.AddListener<Events.Progression.Fail>(this, OnFail);
+		EventManager.instance.AddListener<Events.Progression.Restart>(this, OnRestart);
 		EventManager.instance.AddListener<Events.DataStorage.CloudSaveLoaded>(this, Load);
 	}
 
@@ -171,6 +172,11 @@ public class LevelManager : MonoBehaviour {
 
 		// Update variable
 		hasFailedLastLevel = true;
+	}
+
+	// The level is played again from its start
+	private void OnRestart(){
+		SceneTransitionManager.instance.RestartGameScene();
 	}
 
 	private void OnPreInit(){

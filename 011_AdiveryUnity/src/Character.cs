@@ -191,7 +191,7 @@ public abstract class Character : MonoBehaviour
                 failed = true;
                 canRevive = true;
                 if (this is PlayerCharacter)
-                    EventManager.instance.Call<Events.Progression.Fail>(new Events.Progression.Fail(LevelGenerator.instance.GetPlayerProgress(), false));
+                    EventManager.instance.Call<Events.Progression.Fail>(new Events.Progression.Fail(LevelGenerator.instance.GetPlayerProgress(), canRevive));
                 else
                     LevelGenerator.instance.LevelStages[currentStage].RemoveColor(color);
 

@@ -43,7 +43,7 @@ public class Elevator : MonoBehaviour
                 // while moving.
                 player.transform.SetParent(basePart);
             }
-            else if (currentState == State.UP && other.GetComponentInChildren<PlayerCharacter>() == player &&
+            else if (currentState == State.UP && other.GetComponentInParent<PlayerCharacter>() == player &&
                      isExiting(other.transform.position))
             {
                 // Clearing the player stops Completed from reparenting or changing stage on the

@@ -75,6 +75,8 @@ public class LevelGenerator : MonoBehaviour
         // Height is the first stage block's bounds plus a 0.05 gap. A stage with no Block child
         // would fail here.
         CollectibleHeight = DMath.GetBounds(LevelStages[0].GetComponentInChildren<Block>().gameObject).size.y + 0.05f;
+
+        StartCoroutine(GeneratePowerUps());
     }
 
     private IEnumerator GeneratePowerUps()
@@ -222,12 +224,14 @@ public class LevelGenerator : MonoBehaviour
         switch (type)
         {
             case LevelManager.LevelType.COMMON:
-                // Normal and bonus maps load from different Resources folders. Any other type
-                // leaves the path empty.
+                // Normal, bonus and challenge maps load from different Resources folders.
                 mapPath = $"MapsNew/Map{number}";
                 break;
             case LevelManager.LevelType.BONUS:
                 mapPath = $"Maps/Bonus{number}";
+                break;
+            case LevelManager.LevelType.CHALLENGE:
+                mapPath = $"Maps/Challenge{number}";
                 break;
         }
 

@@ -99,7 +99,8 @@ public class NonPlayerCharacter : Character
     }
 
     /// <summary>
-    /// Walks onto the bridge from its start link, then from piece to piece, then to the door.
+    /// Walks onto the bridge from its start link, then from piece to piece, then through the door
+    /// to its end link.
     /// </summary>
     private void UpdateBuild()
     {
@@ -118,7 +119,7 @@ public class NonPlayerCharacter : Character
         }
         else
         {
-            target = bridge.endPosition;
+            target = bridge.EndLink.transform.TransformPoint(bridge.EndLink.endPoint);
         }
 
         agent.SetDestination(target);

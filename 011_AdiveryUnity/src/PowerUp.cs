@@ -29,7 +29,7 @@ public class PowerUp : MonoBehaviour
         magnetObject.SetActive(isMagnet);
         speedObject.SetActive(isSpeed);
         bonusObject.SetActive(isBonus);
-        bonusObject.GetComponentInChildren<TextMeshPro>().text = $"+ {bonusCount}";
+        bonusObject.GetComponentInChildren<TextMeshPro>(true).text = $"+ {bonusCount}";
     }
 
     private void Randomize()

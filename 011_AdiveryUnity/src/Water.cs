@@ -17,7 +17,7 @@ public class Water : MonoBehaviour
         var spawnPosition = other.transform.position;
         // The splash appears where the entering collider is, parented under the water's parent
         // rather than the water itself.
-        Instantiate(splashEffect, spawnPosition, Quaternion.identity, transform.parent);
-        splashEffect.GetComponent<ParticleSystem>().Play();
+        GameObject splash = Instantiate(splashEffect, spawnPosition, Quaternion.identity, transform.parent);
+        splash.GetComponent<ParticleSystem>().Play();
     }
 }

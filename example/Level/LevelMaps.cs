@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using static Example.Build;
@@ -12,7 +13,9 @@ namespace Example
     /// on the Ground layer with a SpawnArea (the brick grid's corners), "SpawnPlaces" and CraftableBridges
     /// that cross a 10-unit gap to the next stage: ten CraftPieces (a walkable slab on the Craft
     /// layer, a trigger, a hidden "Model" and a blocker wall) over a ground base, the door trigger
-    /// at the end and the NavMeshLinks. Passing the last stage's bridge wins.
+    /// at the end and the NavMeshLinks. The first stage takes every racer; a later one as many as
+    /// bridges lead into it (its inputCraftablesCount), so once they are all taken the racers left
+    /// behind are blocked. Passing the last stage's bridge wins.
     /// </summary>
     public static class LevelMaps
     {
@@ -21,17 +24,24 @@ namespace Example
         public const int BridgePieces = 10;
         public const float StageSpacing = StageLength + BridgePieces;
 
+        public enum Device { Trampoline, Ladder, Elevator, Slide }
+
         /// <summary>
         /// A common (or challenge) map: stages of 4 racers with "bridges" bridges each, optionally a
-        /// Dummy on the last stage and a Trampoline from the first stage to the second.
+        /// Dummy on the last stage, and devices: a Trampoline or an Elevator from the first stage to
+        /// the second, a Slide on the second stage just past the first bridge's door, and a Ladder
+        /// from the second stage to the third.
         /// </summary>
-        public static GameObject Common(string name, int stages, int bridges, bool dummy = false, bool trampoline = false) => Prefab(name, go =>
+        public static GameObject Common(string name, int stages, int bridges, bool dummy = false, params Device[] devices) => Prefab(name, go =>
         {
             Root(go);
             for (int i = 0; i < stages; i++)
             {
-                var stage = Stage(go, i, 4, bridges, dummy && i == stages - 1);
-                if (trampoline && i == 0) Trampoline(stage);
+                var stage = Stage(go, i, 4, i == 0 ? 4 : bridges, bridges, dummy && i == stages - 1);
+                if (i == 0 && devices.Contains(Device.Trampoline)) Trampoline(stage);
+                if (i == 1 && devices.Contains(Device.Ladder)) Ladder(stage);
+                if (i == 0 && devices.Contains(Device.Elevator)) Elevator(stage);
+                if (i == 1 && devices.Contains(Device.Slide)) Slide(stage, new Vector3(-4f, 0, 0));
             }
             Finish(go, stages);
         });
@@ -40,7 +50,7 @@ namespace Example
         public static GameObject Bonus(string name) => Prefab(name, go =>
         {
             Root(go);
-            Stage(go, 0, 1, 1, false);
+            Stage(go, 0, 1, 1, 1, false);
             Finish(go, 1);
         });
 
@@ -53,9 +63,9 @@ namespace Example
         /// <summary>
         /// One LevelStage: its ground, the spawn grid corners (child 0 top-left, 1 top-right, 2
         /// bottom-left, with z growing "down" the stage), one spawn place per racer at the near
-        /// edge, and its bridges at the far edge.
+        /// edge (a revive picks one), its bridges at the far edge, and the racers it takes.
         /// </summary>
-        static GameObject Stage(GameObject map, int index, int racers, int bridges, bool dummy)
+        static GameObject Stage(GameObject map, int index, int racers, int entries, int bridges, bool dummy)
         {
             var stage = At("Stage" + index, map, new Vector3(0, 0, index * StageSpacing));
             var ground = At("Ground", stage, Vector3.zero, Ground);
@@ -80,7 +90,7 @@ namespace Example
                 float x = bridges == 1 ? 0f : (i - (bridges - 1) / 2f) * 8f;
                 Bridge(stage, "Bridge" + i, new Vector3(x, 0, StageLength));
             }
-            Add<LevelStage>(stage, ("inputCraftablesCount", racers), ("outputCraftablesCount", bridges));
+            Add<LevelStage>(stage, ("inputCraftablesCount", entries), ("outputCraftablesCount", bridges));
             return stage;
         }
 
@@ -93,6 +103,91 @@ namespace Example
             At("LandPoint", go, new Vector3(0, 0, BridgePieces + 4f));
             go.AddComponent<Animator>();
             Add<Trampoline>(go, ("stageChangeCount", 1));
+        }
+
+        public const float DeviceHeight = 5f;
+
+        /// <summary>
+        /// A Ladder: a CraftableBridge of five rungs up the far edge of the stage, that rivals do not
+        /// take. The Ladder's trigger stands at its foot, above and in front of the way the climber's
+        /// craftor goes, so that only the door at the top passes it; the door reaches down to the last
+        /// rung, where a climber whose last brick built it stops; the closing "FinalBlock" starts off.
+        /// The top opens onto a high walkway over the gap, off which the runner drops to the next stage.
+        /// </summary>
+        static void Ladder(GameObject stage)
+        {
+            var go = At("Ladder", stage, new Vector3(-6.5f, 0, StageLength));
+            Box(go, new Vector3(0, 1.6f, -1.35f), new Vector3(2f, 0.8f, 0.7f), true);
+            var pieceMaterial = Assets.Material("CraftPiece");
+            var pieces = At("Pieces", go, Vector3.zero);
+            for (int i = 0; i < DeviceHeight; i++)
+            {
+                var piece = At("Rung" + i, pieces, new Vector3(0, i, 0), Craft);
+                Box(piece, new Vector3(0, 0.5f, -0.5f), new Vector3(2f, 1f, 1.2f), true);
+                var model = Mesh("Model", piece, new Vector3(0, 0.5f, 0), new Vector3(2f, 0.1f, 0.1f), pieceMaterial, Craft);
+                var blocker = Box(At("Blocker", piece, Vector3.zero), new Vector3(0, 0.5f, 0.1f), new Vector3(2f, 1f, 0.1f));
+                Add<CraftPiece>(piece, ("blocker", blocker), ("model", model.transform));
+            }
+            var finalBlock = Box(At("FinalBlock", go, Vector3.zero), new Vector3(0, 1f, -1.6f), new Vector3(2f, 2f, 0.1f));
+            finalBlock.enabled = false;
+            var end = At("End", go, new Vector3(0, DeviceHeight, 0));
+            var door = At("Door", go, new Vector3(0, DeviceHeight, 0));
+            Box(door, new Vector3(0, -0.3f, -0.5f), new Vector3(2f, 0.6f, 1.2f), true);
+            var left = At("DoorLeft", door, new Vector3(-0.5f, 1f, 0));
+            var right = At("DoorRight", door, new Vector3(0.5f, 1f, 0));
+            var startLink = At("StartLink", go, Vector3.zero).AddComponent<NavMeshLink>();
+            var endLink = At("EndLink", go, end.transform.localPosition).AddComponent<NavMeshLink>();
+            Add<CraftableBridge>(go, ("start", go.transform), ("end", end.transform), ("endGateDoorLeft", left.transform),
+                ("endGateDoorRight", right.transform), ("coloredMeshes", new List<MeshRenderer>()), ("startLink", startLink),
+                ("endLink", endLink), ("piecesParent", pieces.transform), ("nonPlayersCanPass", false));
+            Add<Ladder>(go, ("finalBlock", finalBlock));
+            Walkway(stage, new Vector3(-6.5f, 0, StageLength));
+        }
+
+        /// <summary>
+        /// An Elevator near the far edge of the stage: a tall trigger over its shaft, a "Base" platform
+        /// (ground) that rides to "End", the doors, and the blocker that keeps the top exit shut until
+        /// the platform has arrived; the exit leads onto a high walkway over the gap.
+        /// </summary>
+        static void Elevator(GameObject stage)
+        {
+            var go = At("Elevator", stage, new Vector3(6.5f, 0, StageLength - 2.5f));
+            Box(go, new Vector3(0, DeviceHeight / 2 + 0.5f, 0), new Vector3(2f, DeviceHeight + 1f, 2f), true);
+            var basePart = At("Base", go, Vector3.zero, Ground);
+            Box(basePart, new Vector3(0, -0.1f, 0), new Vector3(2f, 0.2f, 2f));
+            var end = At("End", go, new Vector3(0, DeviceHeight, 0));
+            var doorMaterial = Assets.Material("Door");
+            var startDoor = Mesh("StartDoor", go, new Vector3(0, 1f, -1f), new Vector3(2f, 2f, 0.1f), doorMaterial).transform;
+            startDoor.localScale = new Vector3(0, 2f, 0.1f);
+            var endDoor = Mesh("EndDoor", go, new Vector3(0, DeviceHeight + 1f, 1f), new Vector3(2f, 2f, 0.1f), doorMaterial).transform;
+            var blocker = Box(At("Blocker", go, Vector3.zero), new Vector3(0, DeviceHeight + 1f, 1.1f), new Vector3(2f, 2f, 0.1f));
+            Add<Elevator>(go, ("startDoor", startDoor), ("endDoor", endDoor), ("end", end.transform), ("basePart", basePart.transform),
+                ("stageChangeCount", 1), ("blocker", blocker));
+            Walkway(stage, new Vector3(6.5f, 0, StageLength - 1.5f));
+        }
+
+        /// <summary>A ground strip at DeviceHeight from "from" over the gap to the next stage's edge.</summary>
+        static void Walkway(GameObject stage, Vector3 from)
+        {
+            float length = StageSpacing - from.z;
+            var go = At("Walkway", stage, from, Ground);
+            Box(go, new Vector3(0, DeviceHeight - 0.25f, length / 2), new Vector3(2f, 0.5f, length));
+        }
+
+        /// <summary>
+        /// A one-shot Slide at the near edge of a stage, where a bridge's door sets the runner down:
+        /// its trigger hands the runner to the SplineFollower, which rides 5 units on and calls
+        /// Slide.OnComplete at its end, as the inspector binds it.
+        /// </summary>
+        static void Slide(GameObject stage, Vector3 position)
+        {
+            var go = At("Slide", stage, position);
+            Box(go, new Vector3(0, 1f, 1f), new Vector3(2f, 2f, 1f), true);
+            var follower = At("Follower", go, new Vector3(0, 0, 1f)).AddComponent<Dreamteck.Splines.SplineFollower>();
+            follower.followDuration = 1f;
+            follower.followSpeed = 5f;
+            var slide = Add<Slide>(go, ("follower", follower));
+            follower.onEndReached.AddListener(slide.OnComplete);
         }
 
         /// <summary>A CraftableBridge from a stage's far edge (its pivot) 10 units forward to the next ground.</summary>

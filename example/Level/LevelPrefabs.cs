@@ -227,7 +227,10 @@ namespace Example
             go.AddComponent<Dummy>();
         });
 
-        /// <summary>PowerUp: a "Model" and the magnet, speed and bonus signs, the bonus one with its count text.</summary>
+        /// <summary>
+        /// PowerUp: a "Model" and the magnet, speed and bonus signs, the bonus one with its count text.
+        /// The trigger is on the Model, so that hiding the Model on pick-up ends the contact.
+        /// </summary>
         static GameObject PowerUp() => Prefab("PowerUp", go =>
         {
             go.AddComponent<ReusableObject>();
@@ -236,7 +239,7 @@ namespace Example
             var speed = Obj("Speed", model);
             var bonus = Obj("Bonus", model);
             Obj("Count", bonus).AddComponent<TextMeshPro>();
-            var trigger = go.AddComponent<SphereCollider>();
+            var trigger = model.AddComponent<SphereCollider>();
             trigger.isTrigger = true;
             Add<PowerUp>(go, ("magnetObject", magnet), ("speedObject", speed), ("bonusObject", bonus));
         });

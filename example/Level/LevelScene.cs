@@ -50,7 +50,7 @@ namespace Example
         /// The maps LevelGenerator loads: "MapsNew/Map{n}" and "Maps/Bonus{n}" as many as
         /// ProgressionConfig counts, and "Maps/Challenge{n}" for ChallengesManager's challenges. Map 1
         /// has two stages with one bridge each; map 2 two bridges and a trampoline; maps 3 and up three
-        /// stages and a dummy on the last.
+        /// stages and a dummy on the last, and map 3 an elevator, a slide and a ladder.
         /// </summary>
         public static void RegisterResources()
         {
@@ -58,7 +58,8 @@ namespace Example
             for (int n = 1; n <= progression.CommonLevelCount; n++)
             {
                 var map = n == 1 ? LevelMaps.Common("Map1", 2, 1)
-                    : n == 2 ? LevelMaps.Common("Map2", 2, 2, trampoline: true)
+                    : n == 2 ? LevelMaps.Common("Map2", 2, 2, false, LevelMaps.Device.Trampoline)
+                    : n == 3 ? LevelMaps.Common("Map3", 3, 2, true, LevelMaps.Device.Elevator, LevelMaps.Device.Slide, LevelMaps.Device.Ladder)
                     : LevelMaps.Common($"Map{n}", 3, 2, dummy: true);
                 Engine.RegisterResource($"MapsNew/Map{n}", map);
             }
