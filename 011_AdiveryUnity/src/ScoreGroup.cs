@@ -156,7 +156,7 @@ public class ScoreGroup : UiElement
         scoreChanged = true;
     }
 
-    void ShowVerbalReward(int tier)
+    public void ShowVerbalReward(int tier)
     {
         if (!verbalReward.activeSelf)
         {

@@ -322,6 +322,8 @@ public class UiManager : UiManagerBase
     public void ShowVerbalReward(int tier)
     {
         Show<VerbalReward>().ShowMessage(tier);
+        // The score group adds the praise's bonus points, even while it is not on screen.
+        Get<ScoreGroup>().ShowVerbalReward(tier);
     }
 
     public void OnAdRequested()

@@ -220,9 +220,8 @@ public class WinMenu : UiElement
         
         if (data.reward > 0)
         {
-            // Perfect-run gems are folded into the base payout here, so the claim and no-thanks
-            // buttons show the combined amount, while the plain reward button below shows only
-            // data.reward.
+            // Perfect-run gems are folded into the base payout here, so every reward button shows
+            // the combined amount.
             levelRewardGems = data.reward + (data.perfect ? data.perfectReward : 0);
             
             if (App.AreAdsEnabled() && CommonUi.instance.ShouldShowLevelRewardsMultiplier())
@@ -274,7 +273,7 @@ public class WinMenu : UiElement
             }
             else
             {
-                rewardButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = data.reward.ToString();
+                rewardButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = levelRewardGems.ToString();
                 
                 rewardButton.SetActive(true);
                 Ui.PlayAppearAnimation(rewardButton.transform);
