@@ -75,8 +75,7 @@ public class ProgressSkinsManager : MonoBehaviour
 
 	public int GetSkinsPageIndex ()
 	{
-		// Returns a fixed 2 rather than the config value.
-		return 2;
+		return config.SkinsPageIndex;
 	}
 
 	public int GetSkinsPageCount ()
