@@ -67,7 +67,7 @@ public class ColorPaletteMaterial {
         else if (h > 1.0f) {
             --h;
         }
-        h = Mathf.Clamp01(h + hueOffset);
+        h = Mathf.Clamp01(h);
         // Saturation and value are clamped to 0–1. For example, v 0.9 with offset 0.2 gives 1.
         s = Mathf.Clamp01(s + saturationOffset);
         v = Mathf.Clamp01(v + valueOffset);

@@ -48,6 +48,7 @@ public class PaletteManager : MonoBehaviour {
             if (this.config.PaletteGroups[i].Name == paletteGroup) {
                 this.config.PaletteGroups[i].SetActivePalette(palette);
                 this.config.UpdateMaterials();
+                EventManager.instance.Call<PaletteChanged>();
                 break;
             }
         }

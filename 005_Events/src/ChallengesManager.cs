@@ -20,6 +20,7 @@ public class ChallengesManager : MonoBehaviour {
 	private bool hasPlayedAnyChallenge;
 	private bool wasChallengeFinishedBeforeStart;
 
+	[SerializeField] private ChallengesConfig config;
 	private ChallengeData[] challengesData;
 
 	/* METHODS */
@@ -46,6 +47,9 @@ public class ChallengesManager : MonoBehaviour {
 
 		// Messages
 		MessageManager.instance.Listen("IsChallengeLevel", IsAnyChallengeActive);
+
+		// Descriptions
+		SetChallengesData(config.ChallengesData);
 	}
 
 	/// <summary>

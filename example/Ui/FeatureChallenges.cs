@@ -14,6 +14,8 @@ namespace Example
         {
             var menu = Menu<ChallengesMenu>("ChallengesMenu", canvas);
             var m = menu.transform;
+            // Tinted with the world's UI colour by RoadMapManager.
+            Image("TopBar", m).gameObject.AddComponent<ColoredUiElement>();
 
             var scroll = UiObj("ScrollRect", m).AddComponent<ScrollRect>();
             var list = UiObj("ListParent", scroll.transform);
@@ -49,6 +51,9 @@ namespace Example
 
             Button("BackButton", m, menu.OnBackButtonPressed);
         }
+
+        /// <summary>ChallengesConfig.json: the data of each challenge, for ChallengesManager.</summary>
+        static ChallengesConfig ChallengesConfig() => Config<ChallengesConfig>("Features/ChallengesConfig.json");
 
         /// <summary>The screen shown before a challenge level starts.</summary>
         static void BuildChallengeStartMenu(Transform canvas)

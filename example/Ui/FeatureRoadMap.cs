@@ -33,7 +33,10 @@ namespace Example
 
             Obj("Sphere0", t);
             Obj("Sphere1", t);
-            Obj("PlayerMarker", t);
+            // Its ColoredElement colours its material from PaletteConfig.json's "default" palette.
+            var marker = Obj("PlayerMarker", t);
+            marker.AddComponent<MeshRenderer>().sharedMaterial = Assets.Material("PlayerMarker");
+            Add<ColoredElement>(marker, ("config", Resources.Load<PaletteConfig>("Configs/PaletteConfig")), ("palette", "default"), ("colorIndex", 2));
 
             var ui = Obj("_Canvas", t, typeof(RectTransform), typeof(Canvas)).transform;
             UiObj("BottomBar", ui);
@@ -44,7 +47,12 @@ namespace Example
             map.AddComponent<RoadMap>();
         }
 
-        /// <summary>RoadMapConfig.json with the prefabs: the chunk, and the worlds' decoration.</summary>
+        /// <summary>
+        /// RoadMapConfig.json with the prefabs: the chunk, and the worlds' decoration, whose material
+        /// PaletteConfig.json's "decorations" group colours. Its background material is the camera
+        /// background material of PaletteManager (StartupScene builds it first), which PaletteManager
+        /// copies onto the camera.
+        /// </summary>
         static RoadMapConfig RoadMapConfig()
         {
             var config = Config<RoadMapConfig>("Features/RoadMapConfig.json");
@@ -54,13 +62,17 @@ namespace Example
             ((RoadMapManager.World)Get(config, "bonusWorld")).decorationPrefab = decoration;
             ((RoadMapManager.World)Get(config, "challengeWorld")).decorationPrefab = decoration;
             Set(config, "roadMapChunkPrefab", RoadMapChunkPrefab());
+            var cameraBackground = (Material)Get(Object.FindObjectOfType<PaletteManager>(), "cameraBackgroundMaterial");
+            foreach (var background in config.GetBackgroundMaterialInfos()) background.material = cameraBackground;
+            var paletteMaterials = (PaletteConfig.ReorderableMaterialList)Get(Resources.Load<PaletteConfig>("Configs/PaletteConfig"), "paletteMaterials");
+            Set(paletteMaterials[0], "target", decoration.GetComponent<MeshRenderer>().sharedMaterial);
             return config;
         }
 
         static GameObject DecorationPrefab() => Prefab("Decoration", go =>
         {
             go.AddComponent<ReusableObject>();
-            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = Assets.Material("Decoration");
         });
 
         /// <summary>

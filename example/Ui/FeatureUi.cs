@@ -30,7 +30,7 @@ namespace Example
         /// </summary>
         public static void BuildStartup(Transform parent)
         {
-            Obj("ChallengesManager", parent, typeof(ChallengesManager));
+            Add<ChallengesManager>(Obj("ChallengesManager", parent), ("config", ChallengesConfig()));
 
             var daily = Obj("Daily", parent);
             var reward = Add<DailyReward>(daily, ("config", Config<DailyRewardConfig>("Features/DailyRewardConfig.json")));

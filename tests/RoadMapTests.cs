@@ -1,0 +1,123 @@
+using System.Linq;
+using Example;
+using IngameDebugConsole;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class RoadMapTests
+    {
+        /// <summary>Runs a console command that reloads the game scene, until its Init has passed.</summary>
+        static void Reload(string command)
+        {
+            int inits = Host.InitCount;
+            DebugLogConsole.ExecuteCommand(command);
+            Assert.True(Host.RunUntil(() => Host.InitCount > inits, 2000));
+            Engine.Frames(60);
+        }
+
+        static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
+
+        static float CameraZ => Host.Find("RoadMap/Camera").transform.localPosition.z;
+
+        /// <summary>A drag by dy pixels from the bottom quarter of the screen, off the current level's button.</summary>
+        static void Drag(float dy, int frames)
+        {
+            var start = new Vector2(Screen.width / 2f, Screen.height / 4f);
+            var step = new Vector2(0f, dy / frames);
+            UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start, phase = TouchPhase.Began });
+            Engine.Frame();
+            for (int i = 1; i <= frames; i++)
+            {
+                UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start + step * i, deltaPosition = step, phase = TouchPhase.Moved });
+                Engine.Frame();
+            }
+            UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start + step * frames, phase = TouchPhase.Ended });
+            Engine.Frame();
+            UnityEngine.Input.SetTouches();
+        }
+
+        static void AssertColor(Color expected, Color actual)
+        {
+            Assert.True(Mathf.Abs(expected.r - actual.r) < 1e-3f && Mathf.Abs(expected.g - actual.g) < 1e-3f && Mathf.Abs(expected.b - actual.b) < 1e-3f, $"expected {expected}, got {actual}");
+        }
+
+        [Fact]
+        public void TheRoadMapShowsAtLevel3AndATapOnTheCurrentLevelHidesItForTheLevelToStart()
+        {
+            Boot.Game();
+            Assert.False(RoadMap.instance.IsVisible());
+            int occluded = 0, unoccluded = 0;
+            var owner = new object();
+            EventManager.instance.AddListener<Events.UI.WorldOccluded>(owner, () => occluded++);
+            EventManager.instance.AddListener<Events.UI.WorldNoLongerOccluded>(owner, () => unoccluded++);
+            Reload("level 3");
+            Assert.True(RoadMap.instance.IsVisible());
+            Assert.Equal(1, occluded);
+            Assert.False(IsShowing("StartMenu"));
+
+            Host.Tap();
+            Engine.Frames(60);
+            Assert.False(RoadMap.instance.IsVisible());
+            Assert.Equal(1, unoccluded);
+            Assert.True(IsShowing("StartMenu"));
+            Host.Tap();
+            Assert.Equal(GameManager.State.PLAYING, GameManager.instance.GetState());
+        }
+
+        [Fact]
+        public void ADragOrAFlingScrollsTheRoadMapThroughPooledChunks()
+        {
+            Boot.Game();
+            Reload("level 3");
+            int chunkObjects = Object.FindObjectsOfType<RoadMapChunk>(true).Length;
+
+            float z = CameraZ;
+            Drag(-Screen.height / 2f, 30);
+            float released = CameraZ;
+            Assert.True(released > z);
+            Engine.Frames(60);
+            Assert.True(CameraZ > released);
+            Assert.True(RoadMap.instance.IsVisible());
+
+            for (int i = 0; i < 10; i++) Drag(-Screen.height, 10);
+            Engine.Frames(120);
+            Assert.True(CameraZ > 5f);
+            Assert.Equal(chunkObjects, Object.FindObjectsOfType<RoadMapChunk>(true).Length);
+            Assert.All(Host.Find("RoadMap/Chunks").GetComponentsInChildren<RoadMapChunk>(), c => Assert.True(c.GetIndex() > 3));
+        }
+
+        [Fact]
+        public void EachTenLevelsHaveAWorldThatColoursTheCameraTheMaterialsAndTheUiAndEnvChangesIt()
+        {
+            Boot.Game();
+            Reload("level 11");
+            AssertColor(new Color(0.95f, 0.8f, 0.55f), Camera.main.backgroundColor);
+            AssertColor(new Color(0.9f, 0.6f, 0.2f), Host.Find("UiManager/Canvas/ChallengesMenu/TopBar").GetComponent<UnityEngine.UI.Image>().color);
+
+            Reload("env 2");
+            AssertColor(new Color(0.85f, 0.9f, 0.98f), Camera.main.backgroundColor);
+            AssertColor(new Color(0.3f, 0.6f, 0.9f), Host.Find("UiManager/Canvas/ChallengesMenu/TopBar").GetComponent<UnityEngine.UI.Image>().color);
+            Reload("nextenv");
+            AssertColor(new Color(0.55f, 0.8f, 0.95f), Camera.main.backgroundColor);
+        }
+
+        [Fact]
+        public void PaletteManagerColoursTheColoredElementAndThePaletteMaterialsAndRaisesPaletteChanged()
+        {
+            Boot.Game();
+            int changed = 0;
+            EventManager.instance.AddListener<PaletteChanged>(new object(), () => changed++);
+            Reload("level 3");
+            AssertColor(new Color(0.9f, 0.4f, 0.3f), Host.Find("RoadMap/PlayerMarker").GetComponent<MeshRenderer>().sharedMaterial.color);
+
+            PaletteManager.instance.SetActivePalette("decorations", "night");
+
+            Color.RGBToHSV(new Color(0.1f, 0.3f, 0.5f), out float h, out float s, out float v);
+            var decoration = RoadMapManager.instance.GetCurrentWorld().decorationPrefab.GetComponent<MeshRenderer>().sharedMaterial;
+            AssertColor(Color.HSVToRGB(h + 0.05f, s, v + 0.1f), decoration.color);
+            Assert.Equal(1, changed);
+        }
+    }
+}
