@@ -16,12 +16,13 @@ namespace Example
         {
             var camera = Obj("Main Camera", (Transform)null, typeof(Camera));
             camera.tag = "MainCamera";
-            Obj("UICamera", (Transform)null, typeof(Camera));
+            var uiCamera = Obj("UICamera", (Transform)null, typeof(Camera));
             Obj("EventSystem", (Transform)null, typeof(EventSystem));
 
             var managers = Obj("Managers", (Transform)null).transform;
             var ui = Obj("UiManager", (Transform)null);
             var canvas = Obj("Canvas", ui, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler)).transform;
+            canvas.GetComponent<Canvas>().worldCamera = uiCamera.GetComponent<Camera>();
 
             LevelScene.Build(managers, camera);
             CoreUi.Build(canvas, managers);

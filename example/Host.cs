@@ -23,6 +23,9 @@ namespace Example
 
         public static int InitCount { get; private set; }
 
+        /// <summary>The stand-in Vortex cross-promotion server on 127.0.0.1, serving Data/Vortex; one for the run.</summary>
+        public static Vortex.VortexServer VortexServer { get; private set; }
+
         public static string DataFile(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
 
         /// <summary>A fresh engine whose saves live in persistentDataPath.</summary>
@@ -32,6 +35,8 @@ namespace Example
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             Application.streamingAssetsPath = DataFile("StreamingAssets");
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            VortexServer ??= new Vortex.VortexServer(DataFile("Vortex"));
             for (int i = 0; i < Layers.Length; i++) LayerMask.SetLayerName(8 + i, Layers[i]);
             LocalizationSettings.SetAvailableLocales("en", "fa", "de");
             InitCount = 0;

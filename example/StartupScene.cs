@@ -60,6 +60,9 @@ namespace Example
             LevelScene.BuildStartup(f);
             FeatureUi.BuildStartup(f);
             CoreUi.BuildStartup(f);
+            // The cross-promotion asks the host's stand-in Vortex server.
+            var vortex = (VortexConfig)Get(f.Find("VortexAdManager").GetComponent<VortexAdManager>(), "config");
+            Set(vortex, "serverUrl", Host.VortexServer.ConfigUrl);
 
             Obj("StartupManager", (Transform)null, typeof(StartupManager));
             BuildLoadingScreen();

@@ -1,4 +1,4 @@
-// Stand-in for the Adivery ads SDK: a prepared zone loads after a short time, a shown ad closes as rewarded; tests can make a zone fail or close unrewarded.
+// Stand-in for the Adivery ads SDK: a prepared zone loads after a short time, a shown ad closes as rewarded; tests can make a zone fail or close unrewarded, or the phone unsupported.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -44,7 +44,12 @@ namespace AdiveryUnity {
         /// <summary>Every placement id shown, in order.</summary>
         public static readonly List<string> shownAds = new List<string>();
 
-        public static bool IsAdiverySupported() => true;
+        static bool supported = true;
+
+        public static bool IsAdiverySupported() {
+            EnsureRunner();
+            return supported;
+        }
 
         public static void Configure(string appId) {
             EnsureRunner();
@@ -99,6 +104,12 @@ namespace AdiveryUnity {
             unrewardedZones.Add(placementId);
         }
 
+        /// <summary>Whether the phone supports Adivery: false makes IsAdiverySupported answer no until set back.</summary>
+        public static void SetSupported(bool value) {
+            EnsureRunner();
+            supported = value;
+        }
+
         /// <summary>Undoes FailZone and CloseUnrewarded for a zone; a failed zone that was prepared loads again.</summary>
         public static void RestoreZone(string placementId) {
             EnsureRunner();
@@ -116,6 +127,7 @@ namespace AdiveryUnity {
             banners.Clear();
             shownAds.Clear();
             appId = null;
+            supported = true;
         }
 
         //======================================================================

@@ -1,4 +1,4 @@
-// Stand-in for Unity Localization: the locales that the host lists, the selected one, and string lookups that hold no tables.
+// Stand-in for Unity Localization: the locales that the host lists, the selected one (at startup the one PlayerPrefs saved), and string lookups that hold no tables.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -96,9 +96,16 @@ namespace UnityEngine.Localization.Settings {
 
         public static LocalizationInitializationOperation InitializationOperation => new LocalizationInitializationOperation();
 
-        /// <summary>The chosen locale; the first available one until something is chosen.</summary>
+        /// <summary>
+        /// The chosen locale. Until something is chosen, the startup selectors pick it: the locale whose code
+        /// PlayerPrefs holds under "selected-locale", else the first available one.
+        /// </summary>
         public static Locale SelectedLocale {
             get {
+                if (selectedLocale == null) {
+                    string saved = PlayerPrefs.GetString("selected-locale", "");
+                    selectedLocale = AvailableLocales.Locales.Find(l => l.Identifier.Code == saved);
+                }
                 if (selectedLocale == null && AvailableLocales.Locales.Count > 0) selectedLocale = AvailableLocales.Locales[0];
                 return selectedLocale;
             }

@@ -96,6 +96,7 @@ namespace UnityEngine {
             Time.Reset();
             Input.Reset();
             Physics.Reset();
+            Application.Reset();
             Resetting?.Invoke();
         }
 

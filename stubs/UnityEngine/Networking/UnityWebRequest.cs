@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest over HttpClient: the request runs on a background task and completes on the frame loop.
+// Stand-in for UnityEngine.Networking.UnityWebRequest over HttpClient: the request runs on a background task and completes on the frame loop; with no network (Application.internetReachability) it fails at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +36,8 @@ namespace UnityEngine.Networking {
     /// <summary>
     /// SendWebRequest starts the HTTP call on a background task; the frame loop (Engine.Updated) notices when it has
     /// finished and only then fills in the result and marks the operation done, so game code never sees it change
-    /// mid-frame. timeout is in real seconds, as in Unity. A host that cannot be reached ends with ConnectionError.
+    /// mid-frame. timeout is in real seconds, as in Unity. A host that cannot be reached, or any host while
+    /// Application.internetReachability is NotReachable, ends with ConnectionError.
     /// </summary>
     public class UnityWebRequest : IDisposable {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
@@ -117,7 +118,7 @@ namespace UnityEngine.Networking {
             if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             var message = BuildMessage();
             var token = cancel.Token;
-            task = message == null
+            task = message == null || Application.internetReachability == NetworkReachability.NotReachable
                 ? Task.FromResult(new Outcome { error = "Cannot connect to destination host" })
                 : Task.Run(() => Send(message, token));
             inFlight.Add(this);
