@@ -140,7 +140,7 @@ namespace Example
         // State
         //======================================================================
 
-        /// <summary>The menus showing and the level.</summary>
+        /// <summary>The menus showing, the level, the runner and the gems.</summary>
         public static string Status()
         {
             var ui = UiManagerBase.main;
@@ -156,6 +156,13 @@ namespace Example
             string level = LevelManager.instance == null ? "-" :
                 LevelManager.instance.IsBonusLevel() ? "bonus level" : "level " + LevelManager.instance.GetCommonLevelNumber();
             string state = GameManager.instance == null ? "" : ", " + GameManager.instance.GetState();
+            var player = LevelGenerator.instance == null ? null : LevelGenerator.instance.Player;
+            if (player != null)
+            {
+                var at = player.transform.position;
+                state += $" | runner at ({at.x:0.0}, {at.y:0.0}, {at.z:0.0}), stage {player.currentStage}, bricks {player.GetCollectiblesCount()}";
+            }
+            if (InventoryManager.instance != null) state += $" | gems {InventoryManager.instance.GetGemCount()}";
             return "menus: " + (menus.Count == 0 ? "none" : string.Join(", ", menus)) + " | " + level + state;
         }
 
