@@ -153,6 +153,8 @@ namespace Example
                     if (child.GetComponent<UiElement>() != null && Ui.IsActive(child.gameObject)) menus.Add(child.name);
                 }
             }
+            var roadMap = UnityEngine.Object.FindObjectOfType<RoadMap>();
+            if (roadMap != null && roadMap.IsVisible()) menus.Add("RoadMap");
             string level = LevelManager.instance == null ? "-" :
                 LevelManager.instance.IsBonusLevel() ? "bonus level" : "level " + LevelManager.instance.GetCommonLevelNumber();
             string state = GameManager.instance == null ? "" : ", " + GameManager.instance.GetState();
