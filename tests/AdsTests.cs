@@ -167,8 +167,8 @@ namespace Game.Tests
         {
             Boot.Game();
             Host.Tap();
-            // In slow motion, so that the rivals do not finish first; the 30 s are real time.
-            for (int i = 0; i < 3; i++) DebugLogConsole.ExecuteCommand("slowdown");
+            // Without rivals, so that none finishes first or takes the only bridge.
+            PlayHelpers.WithoutRivals();
 
             Engine.Frames(60 * 29);
             Assert.Equal(0, Interstitials);

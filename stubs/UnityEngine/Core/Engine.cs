@@ -97,6 +97,7 @@ namespace UnityEngine {
             Input.Reset();
             Physics.Reset();
             Application.Reset();
+            Random.InitState(0);
             Resetting?.Invoke();
         }
 
