@@ -177,6 +177,22 @@ namespace DG.Tweening {
             return Add(t, duration);
         }
 
+        /// <summary>Tweens one axis (0 x, 1 y, 2 z) of a vector property, leaving the other axes as they are.</summary>
+        internal static TweenerCore<float, float, FloatOptions> Axis(DOGetter<Vector3> getter, DOSetter<Vector3> setter, int axis, float endValue, float duration, bool snapping, object target) =>
+            Float(() => getter()[axis], value => {
+                var v = getter();
+                v[axis] = value;
+                setter(v);
+            }, endValue, duration, snapping, target);
+
+        /// <summary>Tweens the alpha of a colour property only.</summary>
+        internal static TweenerCore<float, float, FloatOptions> Alpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration, object target) =>
+            Float(() => getter().a, a => {
+                var c = getter();
+                c.a = a;
+                setter(c);
+            }, endValue, duration, false, target);
+
         internal static TweenerCore<Color, Color, ColorOptions> Color(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration, object target) {
             var t = new TweenerCore<Color, Color, ColorOptions> {
                 getter = getter, setter = setter, endValue = endValue, target = target,

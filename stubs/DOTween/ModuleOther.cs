@@ -7,11 +7,7 @@ namespace DG.Tweening {
     public static class DOTweenModuleSprite {
         /// <summary>Tweens the colour's alpha only.</summary>
         public static TweenerCore<float, float, FloatOptions> DOFade(this SpriteRenderer target, float endValue, float duration) =>
-            TweenManager.Float(() => target.color.a, a => {
-                var c = target.color;
-                c.a = a;
-                target.color = c;
-            }, endValue, duration, false, target);
+            TweenManager.Alpha(() => target.color, c => target.color = c, endValue, duration, target);
     }
 
     public static class DOTweenModuleAudio {
@@ -25,10 +21,6 @@ namespace DG.Tweening {
 
         /// <summary>Tweens the colour's alpha only.</summary>
         public static TweenerCore<float, float, FloatOptions> DOFade(this Material target, float endValue, float duration) =>
-            TweenManager.Float(() => target.color.a, a => {
-                var c = target.color;
-                c.a = a;
-                target.color = c;
-            }, endValue, duration, false, target);
+            TweenManager.Alpha(() => target.color, c => target.color = c, endValue, duration, target);
     }
 }

@@ -8,25 +8,13 @@ using UnityEngine.UI;
 namespace DG.Tweening {
     public static class DOTweenModuleUI {
         public static TweenerCore<float, float, FloatOptions> DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) =>
-            TweenManager.Float(() => target.anchoredPosition.x, x => {
-                var p = target.anchoredPosition;
-                p.x = x;
-                target.anchoredPosition = p;
-            }, endValue, duration, snapping, target);
+            TweenManager.Axis(() => target.anchoredPosition, v => target.anchoredPosition = v, 0, endValue, duration, snapping, target);
 
         public static TweenerCore<float, float, FloatOptions> DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) =>
-            TweenManager.Float(() => target.anchoredPosition.y, y => {
-                var p = target.anchoredPosition;
-                p.y = y;
-                target.anchoredPosition = p;
-            }, endValue, duration, snapping, target);
+            TweenManager.Axis(() => target.anchoredPosition, v => target.anchoredPosition = v, 1, endValue, duration, snapping, target);
 
         public static TweenerCore<float, float, FloatOptions> DOAnchorPos3DY(this RectTransform target, float endValue, float duration, bool snapping = false) =>
-            TweenManager.Float(() => target.anchoredPosition3D.y, y => {
-                var p = target.anchoredPosition3D;
-                p.y = y;
-                target.anchoredPosition3D = p;
-            }, endValue, duration, snapping, target);
+            TweenManager.Axis(() => target.anchoredPosition3D, v => target.anchoredPosition3D = v, 1, endValue, duration, snapping, target);
 
         public static TweenerCore<float, float, FloatOptions> DOFade(this CanvasGroup target, float endValue, float duration) =>
             TweenManager.Float(() => target.alpha, a => target.alpha = a, endValue, duration, false, target);
@@ -36,11 +24,7 @@ namespace DG.Tweening {
 
         /// <summary>Tweens the colour's alpha only.</summary>
         public static TweenerCore<float, float, FloatOptions> DOFade(this Graphic target, float endValue, float duration) =>
-            TweenManager.Float(() => target.color.a, a => {
-                var c = target.color;
-                c.a = a;
-                target.color = c;
-            }, endValue, duration, false, target);
+            TweenManager.Alpha(() => target.color, c => target.color = c, endValue, duration, target);
 
         public static TweenerCore<float, float, FloatOptions> DOFillAmount(this Image target, float endValue, float duration) =>
             TweenManager.Float(() => target.fillAmount, f => target.fillAmount = f, Mathf.Clamp01(endValue), duration, false, target);

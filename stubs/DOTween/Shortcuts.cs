@@ -26,21 +26,13 @@ namespace DG.Tweening {
             TweenManager.Vector(() => target.position, v => target.position = v, endValue, duration, snapping, target);
 
         public static TweenerCore<float, float, FloatOptions> DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
-            TweenManager.Float(() => target.position.y, y => {
-                var p = target.position;
-                p.y = y;
-                target.position = p;
-            }, endValue, duration, snapping, target);
+            TweenManager.Axis(() => target.position, v => target.position = v, 1, endValue, duration, snapping, target);
 
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             TweenManager.Vector(() => target.localPosition, v => target.localPosition = v, endValue, duration, snapping, target);
 
         public static TweenerCore<float, float, FloatOptions> DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
-            TweenManager.Float(() => target.localPosition.y, y => {
-                var p = target.localPosition;
-                p.y = y;
-                target.localPosition = p;
-            }, endValue, duration, snapping, target);
+            TweenManager.Axis(() => target.localPosition, v => target.localPosition = v, 1, endValue, duration, snapping, target);
 
         /// <summary>A Sequence moving the position to endValue in numJumps arcs of jumpPower height.</summary>
         public static Sequence DOJump(this Transform target, Vector3 endValue, float jumpPower, int numJumps, float duration, bool snapping = false) {
@@ -155,25 +147,13 @@ namespace DG.Tweening {
             DOScale(target, new Vector3(endValue, endValue, endValue), duration);
 
         public static TweenerCore<float, float, FloatOptions> DOScaleX(this Transform target, float endValue, float duration) =>
-            TweenManager.Float(() => target.localScale.x, x => {
-                var s = target.localScale;
-                s.x = x;
-                target.localScale = s;
-            }, endValue, duration, false, target);
+            TweenManager.Axis(() => target.localScale, v => target.localScale = v, 0, endValue, duration, false, target);
 
         public static TweenerCore<float, float, FloatOptions> DOScaleY(this Transform target, float endValue, float duration) =>
-            TweenManager.Float(() => target.localScale.y, y => {
-                var s = target.localScale;
-                s.y = y;
-                target.localScale = s;
-            }, endValue, duration, false, target);
+            TweenManager.Axis(() => target.localScale, v => target.localScale = v, 1, endValue, duration, false, target);
 
         public static TweenerCore<float, float, FloatOptions> DOScaleZ(this Transform target, float endValue, float duration) =>
-            TweenManager.Float(() => target.localScale.z, z => {
-                var s = target.localScale;
-                s.z = z;
-                target.localScale = s;
-            }, endValue, duration, false, target);
+            TweenManager.Axis(() => target.localScale, v => target.localScale = v, 2, endValue, duration, false, target);
 
         //======================================================================
         // Paths and shakes
