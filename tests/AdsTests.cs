@@ -7,6 +7,7 @@ using IngameDebugConsole;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -16,7 +17,6 @@ namespace Game.Tests
         static string Zone(string name) => AdProviderInterfaceBase.instance.GetZoneId(name);
         static string[] RewardedZones => new[] { Zone("rewarded-1"), Zone("rewarded-2"), Zone("rewarded-3") };
         static int Interstitials => Adivery.shownAds.Count(a => a == Zone("interstitial") || a == Zone("interstitial-video"));
-        static bool Showing(string menu) => Host.Status().Split('|')[0].Contains(menu);
         static bool TextShown(string text) => UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Any(t => t.text == text);
         static BannerAd Banner => (BannerAd)Build.Get(AdProviderInterfaceBase.instance, "bannerAd");
 
@@ -49,13 +49,6 @@ namespace Game.Tests
             Host.Press("UiManager/Canvas/RateOffer/Box/CloseButton");
         }
 
-        static void LoadLevel(int level)
-        {
-            DebugLogConsole.ExecuteCommand("level " + level);
-            Host.RunUntil(() => GameManager.instance.GetState() == GameManager.State.READY_TO_PLAY && LevelManager.instance.GetCommonLevelNumber() == level, 600);
-            Engine.Frames(60);
-        }
-
         [Fact]
         public void ARewardedCloseCallsSuccessAndAnUnrewardedOneCallsFailureAndAsksToWatchCompletely()
         {
@@ -74,7 +67,7 @@ namespace Game.Tests
             Engine.Frames(60);
 
             Assert.Equal((1, 1), (successes, failures));
-            Assert.True(Showing("MessageBox"));
+            Assert.True(IsShowing("MessageBox"));
             Assert.True(TextShown("Please watch the ad completely"));
         }
 

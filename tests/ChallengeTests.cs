@@ -3,6 +3,7 @@ using IngameDebugConsole;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -11,16 +12,6 @@ namespace Game.Tests
         const string Menu = "UiManager/Canvas/ChallengesMenu/";
         const string Button = "UiManager/Canvas/StartMenu/ButtonsBar/ChallengesButton(Clone)";
 
-        static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
-
-        /// <summary>Runs a console command that reloads the game scene, until its Init has passed.</summary>
-        static void Reload(string command)
-        {
-            int inits = Host.InitCount;
-            DebugLogConsole.ExecuteCommand(command);
-            Assert.True(Host.RunUntil(() => Host.InitCount > inits, 2000));
-            Engine.Frames(60);
-        }
 
         static float Badge() => Host.Find(Button + "/ChallengesNotification").GetComponent<CanvasGroup>().alpha;
 
@@ -29,7 +20,7 @@ namespace Game.Tests
         {
             Boot.Game();
             Assert.Equal(0f, Badge());
-            Reload("level 20");
+            LoadLevel(20);
             Assert.Equal(1f, Badge());
 
             Host.Press(Button);
@@ -51,7 +42,7 @@ namespace Game.Tests
         public void WinningAChallengeMarksItFinishedInTheSave()
         {
             var data = Boot.Game();
-            Reload("challenge 0");
+            Reload(() => DebugLogConsole.ExecuteCommand("challenge 0"));
             Host.Tap();
             DebugLogConsole.ExecuteCommand("win");
             Engine.Frames(120);
@@ -66,7 +57,7 @@ namespace Game.Tests
         public void TheChallengeStartMenusHomeButtonLeavesTheChallengeForItsBox()
         {
             Boot.Game();
-            Reload("challenge 0");
+            Reload(() => DebugLogConsole.ExecuteCommand("challenge 0"));
             Assert.True(IsShowing("ChallengeStartMenu"));
 
             int inits = Host.InitCount;

@@ -5,6 +5,7 @@ using IngameDebugConsole;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -12,8 +13,6 @@ namespace Game.Tests
     static class FeatureSteps
     {
         public static long Gems => InventoryManager.instance.GetGemCount();
-
-        public static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
 
         /// <summary>Presses the button as soon as it shows and is interactable.</summary>
         public static void Press(string path, int maxFrames = 600) =>
@@ -35,20 +34,12 @@ namespace Game.Tests
         {
             var data = Boot.Game();
             foreach (var command in commands) DebugLogConsole.ExecuteCommand(command);
-            LoadLevel(() => DebugLogConsole.ExecuteCommand("level 5"));
+            LoadLevel(5);
             Press("UiManager/Canvas/StartMenu/ButtonsBar/" + button + "(Clone)");
             return data;
         }
 
-        /// <summary>Runs frames until the scene's next Init has passed and the level is built around the player.</summary>
-        public static void LoadLevel(Action load)
-        {
-            int inits = Host.InitCount;
-            load();
-            Assert.True(Host.RunUntil(() => Host.InitCount > inits && LevelGenerator.instance != null && LevelGenerator.instance.Player != null, 600));
-        }
-
-        public static void RestartLevel() => LoadLevel(() => SceneTransitionManager.instance.RestartGameScene());
+        public static void RestartLevel() => Reload(() => SceneTransitionManager.instance.RestartGameScene());
 
         /// <summary>Boots on a fresh data folder that already holds one save file.</summary>
         public static string BootWithSave(string file, int version, Action<GameSave> write)
@@ -98,7 +89,7 @@ namespace Game.Tests
             DebugLogConsole.ExecuteCommand("win");
             FeatureSteps.Press("UiManager/Canvas/WinMenu/ClaimNoThanksButton");
             FeatureSteps.Press("UiManager/Canvas/WinMenu/ChestRoomOffer/ChestRoomButton", 1200);
-            Assert.True(FeatureSteps.IsShowing("ChestRoomMenu"));
+            Assert.True(IsShowing("ChestRoomMenu"));
             // The best prizes: a locked chest skin of each of the first two packs.
             var prizes = new[] { "Prize0", "Prize1" }.Select(p => FeatureSteps.ModelSkin(Menu + "Panel/TopBar/SpecialRewards/" + p + "/Item")).ToList();
             Assert.Equal(new[] { "hat", "color" }, prizes.Select(skin => skin.GetId().Split('-')[0]));
@@ -149,7 +140,7 @@ namespace Game.Tests
             EnterChestRoom();
             OpenChests(0, 3);
             FeatureSteps.Press(Menu + "NoThanksButton");
-            Assert.True(FeatureSteps.IsShowing("ProgressSkinsMenu"));
+            Assert.True(IsShowing("ProgressSkinsMenu"));
 
             FeatureSteps.RestartLevel();
             DebugLogConsole.ExecuteCommand("unlockpack hat");
@@ -157,7 +148,7 @@ namespace Game.Tests
             OpenChests(0, 3);
             FeatureSteps.Press(Menu + "NoThanksButton");
             Assert.True(Host.RunUntil(() => Host.InitCount == 3, 600));
-            Assert.False(FeatureSteps.IsShowing("ProgressSkinsMenu"));
+            Assert.False(IsShowing("ProgressSkinsMenu"));
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 using static Unity.Notifications.Android.AndroidNotificationCenter;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -65,7 +66,7 @@ namespace Game.Tests
             EventManager.instance.Call(new Events.Progression.AddItem(BasicItems.GEM, 100));
             Assert.Contains(CurrentMissions(), m => m is global::Missions.CollectGemMission && m.Progress == 100);
             FeatureSteps.Press(Missions + "BackButton");
-            Assert.True(FeatureSteps.IsShowing("StartMenu"));
+            Assert.True(IsShowing("StartMenu"));
         }
 
         [Fact]
@@ -113,7 +114,7 @@ namespace Game.Tests
         public void TodaysRewardPaysGemsAndItsNextTimeIsSavedNotifiedAndLoadedOnTheNextBoot()
         {
             var data = FeatureSteps.OpenFromStartMenu("DailyRewardButton");
-            Assert.True(FeatureSteps.IsShowing("DailyRewardMenu"));
+            Assert.True(IsShowing("DailyRewardMenu"));
             long gems = FeatureSteps.Gems;
 
             FeatureSteps.Press(Reward + "ClaimButton");
@@ -122,8 +123,8 @@ namespace Game.Tests
             Assert.Equal(gems + 50, FeatureSteps.Gems);
             Assert.InRange(reward.NextTime, DateTime.Now.AddHours(23.9), DateTime.Now.AddHours(24));
             Assert.True(IsScheduled("Your daily reward is ready!", reward.NextTime.AddSeconds(-1)));
-            Assert.True(Host.RunUntil(() => !FeatureSteps.IsShowing("DailyRewardMenu"), 300));
-            Assert.True(FeatureSteps.IsShowing("StartMenu"));
+            Assert.True(Host.RunUntil(() => !IsShowing("DailyRewardMenu"), 300));
+            Assert.True(IsShowing("StartMenu"));
 
             var next = reward.NextTime;
             ResetMissionTypes();

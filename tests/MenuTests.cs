@@ -5,6 +5,7 @@ using Example;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -13,7 +14,6 @@ namespace Game.Tests
     {
         const string Canvas = "UiManager/Canvas/";
 
-        static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
         static string Text(string path) => Host.Find(Canvas + path).GetComponent<TextMeshProUGUI>().text;
 
         /// <summary>Boots, waits for a rewarded ad to load, and starts the level with a tap.</summary>

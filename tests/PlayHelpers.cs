@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -50,12 +51,12 @@ namespace Game.Tests
         /// <summary>Loads common level n as the debug console's "level" command does, and waits for its Init.</summary>
         public static void LoadLevel(int n) => Reload(() => DebugConsole.Execute("level " + n));
 
-        /// <summary>Does what reloads the game scene, and waits for the new Init.</summary>
+        /// <summary>Does what reloads the game scene, and waits for the new Init, with the level built around the player.</summary>
         public static void Reload(Action action)
         {
             int inits = Host.InitCount;
             action();
-            Host.RunUntil(() => Host.InitCount > inits, 600);
+            Assert.True(Host.RunUntil(() => Host.InitCount > inits && LevelGenerator.instance != null && LevelGenerator.instance.Player != null, 2000));
             Engine.Frames(60);
         }
 

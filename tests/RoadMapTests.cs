@@ -3,21 +3,14 @@ using Example;
 using IngameDebugConsole;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
     public class RoadMapTests
     {
         /// <summary>Runs a console command that reloads the game scene, until its Init has passed.</summary>
-        static void Reload(string command)
-        {
-            int inits = Host.InitCount;
-            DebugLogConsole.ExecuteCommand(command);
-            Assert.True(Host.RunUntil(() => Host.InitCount > inits, 2000));
-            Engine.Frames(60);
-        }
 
-        static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
 
         static float CameraZ => Host.Find("RoadMap/Camera").transform.localPosition.z;
 
@@ -52,7 +45,7 @@ namespace Game.Tests
             var owner = new object();
             EventManager.instance.AddListener<Events.UI.WorldOccluded>(owner, () => occluded++);
             EventManager.instance.AddListener<Events.UI.WorldNoLongerOccluded>(owner, () => unoccluded++);
-            Reload("level 3");
+            LoadLevel(3);
             Assert.True(RoadMap.instance.IsVisible());
             Assert.Equal(1, occluded);
             Assert.False(IsShowing("StartMenu"));
@@ -70,7 +63,7 @@ namespace Game.Tests
         public void ADragOrAFlingScrollsTheRoadMapThroughPooledChunks()
         {
             Boot.Game();
-            Reload("level 3");
+            LoadLevel(3);
             int chunkObjects = Object.FindObjectsOfType<RoadMapChunk>(true).Length;
 
             float z = CameraZ;
@@ -92,14 +85,14 @@ namespace Game.Tests
         public void EachTenLevelsHaveAWorldThatColoursTheCameraTheMaterialsAndTheUiAndEnvChangesIt()
         {
             Boot.Game();
-            Reload("level 11");
+            LoadLevel(11);
             AssertColor(new Color(0.95f, 0.8f, 0.55f), Camera.main.backgroundColor);
             AssertColor(new Color(0.9f, 0.6f, 0.2f), Host.Find("UiManager/Canvas/ChallengesMenu/TopBar").GetComponent<UnityEngine.UI.Image>().color);
 
-            Reload("env 2");
+            Reload(() => DebugLogConsole.ExecuteCommand("env 2"));
             AssertColor(new Color(0.85f, 0.9f, 0.98f), Camera.main.backgroundColor);
             AssertColor(new Color(0.3f, 0.6f, 0.9f), Host.Find("UiManager/Canvas/ChallengesMenu/TopBar").GetComponent<UnityEngine.UI.Image>().color);
-            Reload("nextenv");
+            Reload(() => DebugLogConsole.ExecuteCommand("nextenv"));
             AssertColor(new Color(0.55f, 0.8f, 0.95f), Camera.main.backgroundColor);
         }
 
@@ -109,7 +102,7 @@ namespace Game.Tests
             Boot.Game();
             int changed = 0;
             EventManager.instance.AddListener<PaletteChanged>(new object(), () => changed++);
-            Reload("level 3");
+            LoadLevel(3);
             AssertColor(new Color(0.9f, 0.4f, 0.3f), Host.Find("RoadMap/PlayerMarker").GetComponent<MeshRenderer>().sharedMaterial.color);
 
             PaletteManager.instance.SetActivePalette("decorations", "night");

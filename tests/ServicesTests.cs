@@ -9,6 +9,7 @@ using Unity.Notifications.Android;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -22,7 +23,6 @@ namespace Game.Tests
     public class ServicesTests
     {
         static string[] Sent(string kind) => GameAnalytics.sentEvents.Where(e => e.kind == kind).Select(e => e.ToString()).ToArray();
-        static bool Showing(string menu) => Host.Status().Split('|')[0].Contains(menu);
 
         /// <summary>Analytics keeps its providers in a static list that every boot's GameAnalyticsInterface adds to; cleared so one boot sends each event once.</summary>
         static string BootWithOneAnalyticsProvider(string data = null)
@@ -310,7 +310,7 @@ namespace Game.Tests
             SetStore(App.Store.CAFE_BAZAAR);
             Utils.OS.OpenStorePage();
             Host.Press("UiManager/Canvas/StartMenu/RateButton");
-            Assert.True(Showing("MessageBox"));
+            Assert.True(IsShowing("MessageBox"));
             SetStore(App.Store.MYKET);
             Utils.OS.OpenStorePage();
             Assert.Equal(new[] { "https://cafebazaar.ir/app/com.example.game/", "https://myket.ir/app/com.example.game" }, Application.openedUrls);

@@ -4,6 +4,7 @@ using GameAnalyticsSDK;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -14,7 +15,6 @@ namespace Game.Tests
         const string Panel = Canvas + "SettingsMenu/Panel/";
         const string Contents = Canvas + "ShopMenu/Contents/";
 
-        static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
         static string Text(string path) => Host.Find(path).GetComponent<TextMeshProUGUI>().text;
 
         static void BootAtLevel(int level)

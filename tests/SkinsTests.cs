@@ -7,6 +7,7 @@ using Meldarex.Framework;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
@@ -107,7 +108,7 @@ namespace Game.Tests
         public void SevenWinsFillTheProgressBarAndAnAdUnlocksAndEquipsTheProgressSkin()
         {
             Boot.Game();
-            FeatureSteps.LoadLevel(() => DebugLogConsole.ExecuteCommand("level 7"));
+            LoadLevel(7);
             DebugLogConsole.ExecuteCommand("win");
             var skin = ProgressSkinsManager.instance.GetCurrentSkinId();
             UiManagerBase.main.Invoke("ShowSpecialSkinProgressMenu");

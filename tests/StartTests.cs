@@ -2,13 +2,12 @@ using System.Linq;
 using Example;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
     public class StartTests
     {
-        static bool IsShowing(string menu) => Host.Status().Split('|')[0].Contains(menu);
-
         [Fact]
         public void AFreshBootShowsTheStartMenuOfLevel1WithTheRacersOnTheirSpawnPlaces()
         {
