@@ -302,7 +302,7 @@ namespace Game.Tests
             Host.Press("UiManager/Canvas/VortexAd");
 
             Assert.False(ad.activeSelf);
-            Assert.Equal(new[] { "market://details?id=com.example.game" }, Application.openedUrls);
+            Assert.Equal(new[] { "market://details?id=com.example." + (name == "Tower Stack" ? "towerstack" : "colorroad") }, Application.openedUrls);
             var shown = SavedVortexAds().Single(a => a.name == name);
             Assert.Equal((true, 1), (shown.clicked, shown.shows));
             Assert.Contains(GameAnalyticsSDK.GameAnalytics.sentEvents, e => e.ToString().StartsWith("design(Vortex:com.example.") && e.ToString().Contains(":Click:" + shown.id));

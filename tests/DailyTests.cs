@@ -111,6 +111,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASeriesThatIsOverStartsTheNextWithEveryMissionAndTheBonusAtZero()
+        {
+            // daily-missions.bin at series 10, due an hour ago, each mission and the bonus with progress 1.
+            FeatureSteps.BootWithSave("daily-missions.bin", 0, save =>
+            {
+                save.WriteLong(DateTime.Now.AddHours(-1).Ticks);
+                save.WriteInt(3);
+                save.WriteBool(true);
+                save.WriteInt(10);
+                for (int i = 0; i < 4; i++) { save.WriteInt(1); save.WriteBool(false); }
+                save.WriteInt(10);
+            });
+
+            Assert.Equal(11, Daily.instance.DailyMissions.MissionsSeries);
+            Assert.Equal(new[] { 0, 0, 0, 0 }, CurrentMissions().Select(m => m.Progress));
+        }
+
+        [Fact]
         public void TodaysRewardPaysGemsAndItsNextTimeIsSavedNotifiedAndLoadedOnTheNextBoot()
         {
             var data = FeatureSteps.OpenFromStartMenu("DailyRewardButton");

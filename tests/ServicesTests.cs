@@ -151,6 +151,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThePhoneKeepsThePermissionSoTheNextBootStillSchedulesReminders()
+        {
+            var data = Boot.Game();
+            Assert.NotEmpty(Scheduled);
+
+            Boot.Game(data);
+            Assert.NotEmpty(Scheduled);
+        }
+
+        [Fact]
         public void CustomNotificationsAreScheduledAndCancelledAndThePreferenceTurnsThemOff()
         {
             Boot.Game();
@@ -167,6 +177,7 @@ namespace Game.Tests
             Host.Press("UiManager/Canvas/SettingsMenu/Panel/Notifications/NotificationsButton");
             Assert.Empty(Scheduled);
             Roulette.instance.OnNormalSpin();
+            Host.Press("UiManager/Canvas/SettingsMenu/Panel/Language/Button");
             Assert.Empty(Scheduled);
         }
 

@@ -125,10 +125,10 @@ public class NotificationManager : MonoBehaviour
 
     private void CheckReschedule()
     {
-        // Standard reminders are rebuilt only when something that affects them has changed: custom
-        // times, newly gained permission, the locale (which changes text), or the active limit
-        // tier.
-        if (customUpdatedJustNow || authorizedJustNow || localeChanged || config.GetLimitIndex() != lastLimitIndex)
+        // Standard reminders are rebuilt only while authorized, as in Init, and only when something
+        // that affects them has changed: custom times, newly gained permission, the locale (which
+        // changes text), or the active limit tier.
+        if (save.authorized && (customUpdatedJustNow || authorizedJustNow || localeChanged || config.GetLimitIndex() != lastLimitIndex))
         {
             ReScheduleStandards();
 

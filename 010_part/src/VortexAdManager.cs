@@ -132,7 +132,7 @@ public class VortexAdManager : MonoBehaviour
     VortexAnalytics.OnVortexAdClick(vortexAdData.gameId, vortexAdData.adId);
 
     ad.gameObject.SetActive(false);
-    Utils.OS.OpenStorePage(vortexAdData.gameStoreSuffix);
+    Application.OpenURL(storePath + vortexAdData.gameStoreSuffix);
   }
 
   public static string GetAdFileLocation(string adId)

@@ -1,6 +1,8 @@
-// Stand-in for UnityEngine.Android's runtime permissions: a request is granted (the user taps Allow) and its callback runs on the next frame.
+// Stand-in for UnityEngine.Android's runtime permissions: a request is granted (the user taps Allow) and its callback runs on the next frame;
+// granted permissions stay granted, kept with the app's data in the persistent data folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine.Android {
     public class PermissionCallbacks {
@@ -43,6 +45,13 @@ namespace UnityEngine.Android {
             };
         }
 
+        static string FilePath => Application.persistentDataPath.Length == 0 ? null : Path.Combine(Application.persistentDataPath, "permissions.txt");
+
+        internal static void Reload() {
+            granted.Clear();
+            if (FilePath != null && File.Exists(FilePath)) granted.UnionWith(File.ReadAllLines(FilePath));
+        }
+
         public static bool HasUserAuthorizedPermission(string permission) => granted.Contains(permission);
 
         public static void RequestUserPermission(string permission) => RequestUserPermission(permission, null);
@@ -63,7 +72,7 @@ namespace UnityEngine.Android {
                 denials.TryGetValue(permission, out int count);
                 bool allow = granted.Contains(permission) || userAllows && count < 2;
                 if (allow) {
-                    granted.Add(permission);
+                    if (granted.Add(permission) && FilePath != null) File.WriteAllLines(FilePath, granted);
                     callbacks?.Answer(permission, true, false);
                     continue;
                 }

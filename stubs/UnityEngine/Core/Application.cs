@@ -12,12 +12,13 @@ namespace UnityEngine {
     public static class Application {
         static string persistentPath = "";
 
-        /// <summary>The host sets the data folders; PlayerPrefs lives in the persistent one.</summary>
+        /// <summary>The host sets the data folders; PlayerPrefs and the granted permissions live in the persistent one.</summary>
         public static string persistentDataPath {
             get => persistentPath;
             set {
                 persistentPath = value;
                 PlayerPrefs.Reload();
+                Android.Permission.Reload();
             }
         }
 

@@ -219,7 +219,7 @@ namespace Meldarex.Framework
 
             // The bonus mission is rebuilt after the normal ones so that its target and difficulty
             // come from them.
-            GenerateSpecialMission(specialCollected && !isReady, specialProgress);
+            GenerateSpecialMission(specialCollected && !isReady, isReady ? 0 : specialProgress);
 
             lastSeenSeries = save.ReadInt();
 
