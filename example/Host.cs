@@ -94,11 +94,11 @@ namespace Example
             Engine.Frame();
         }
 
-        /// <summary>A drag from the middle of the screen by (dx, dy) pixels, over seconds.</summary>
-        public static void Drag(float dx, float dy, float seconds)
+        /// <summary>A drag from start (the middle of the screen unless given) by (dx, dy) pixels, over seconds.</summary>
+        public static void Drag(float dx, float dy, float seconds, Vector2? from = null)
         {
             int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / Time.FrameStep));
-            var start = ScreenCenter;
+            var start = from ?? ScreenCenter;
             var step = new Vector2(dx, dy) / frames;
             UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start, phase = TouchPhase.Began });
             Engine.Frame();
@@ -111,29 +111,98 @@ namespace Example
             Engine.Frame();
         }
 
-        /// <summary>Finds an object by its path from a root, inactive objects included.</summary>
-        public static GameObject Find(string path)
+        /// <summary>A key down on one frame and up on the next; then what it starts runs for half a second.</summary>
+        public static void Key(KeyCode key)
         {
-            var parts = path.Trim('/').Split('/');
-            foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null && t.name == parts[0]))
+            UnityEngine.Input.SetKey(key, true);
+            Engine.Frame();
+            UnityEngine.Input.SetKey(key, false);
+            Engine.Frames(30);
+        }
+
+        static IEnumerable<Transform> Roots() => UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null);
+
+        /// <summary>
+        /// Finds an object by its path from a root, inactive objects included. A segment "Name#n" is the
+        /// n-th object of that name among its siblings, counting from 1.
+        /// </summary>
+        public static GameObject Find(string path) => Find(Roots(), path.Trim('/').Split('/'))?.gameObject;
+
+        static Transform Find(IEnumerable<Transform> siblings, string[] parts)
+        {
+            string name = parts[0];
+            int hash = name.LastIndexOf('#');
+            var named = hash > 0 && int.TryParse(name.Substring(hash + 1), out int n)
+                ? siblings.Where(t => t.name == name.Substring(0, hash)).Skip(n - 1).Take(1)
+                : siblings.Where(t => t.name == name);
+            foreach (var t in named)
             {
-                var found = parts.Length == 1 ? root : root.Find(string.Join("/", parts.Skip(1)));
-                if (found != null) return found.gameObject;
+                var found = parts.Length == 1 ? t : Find(t.Cast<Transform>(), parts.Skip(1).ToArray());
+                if (found != null) return found;
             }
             return null;
         }
 
-        /// <summary>Presses a button as a tap on it would: only an active, interactable one reacts.</summary>
+        /// <summary>The path that Find takes back, with "#n" where siblings share the name.</summary>
+        public static string PathOf(Transform t)
+        {
+            var same = (t.parent == null ? Roots() : t.parent.Cast<Transform>()).Where(s => s.name == t.name).ToList();
+            string part = same.Count > 1 ? t.name + "#" + (same.IndexOf(t) + 1) : t.name;
+            return t.parent == null ? part : PathOf(t.parent) + "/" + part;
+        }
+
+        /// <summary>Whether a touch can reach the object: it is active and shown, and no CanvasGroup above it turns raycasts off.</summary>
+        static bool Touchable(GameObject go) => go.activeInHierarchy && Shown(go.transform, group => !group.blocksRaycasts);
+
+        /// <summary>Every canvas above is enabled, and no enabled CanvasGroup above, up to one that ignores its parents, hides it.</summary>
+        static bool Shown(Transform t, Func<CanvasGroup, bool> hides)
+        {
+            if (t.GetComponentsInParent<Canvas>().Any(c => !c.enabled)) return false;
+            for (; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group == null || !group.enabled) continue;
+                if (hides(group)) return false;
+                if (group.ignoreParentGroups) break;
+            }
+            return true;
+        }
+
+        /// <summary>Presses a button as a tap on it would: only a touchable, interactable one reacts.</summary>
         public static string Press(string path)
         {
             var go = Find(path);
             if (go == null) return "no object at " + path;
             var button = go.GetComponent<UnityEngine.UI.Button>();
             if (button == null) return path + " is not a button";
-            if (!go.activeInHierarchy || !button.IsInteractable()) return path + " is not pressable now";
+            if (!Touchable(go) || !button.IsInteractable()) return path + " is not pressable now";
             button.onClick.Invoke();
             Engine.Frames(30);
             return "pressed " + path;
+        }
+
+        /// <summary>
+        /// Types text into the selected input field, then Enter. The field selects its text when it is
+        /// selected, so the first character replaces it, and each character changes the text.
+        /// </summary>
+        public static string Type(string text)
+        {
+            var selected = UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
+            var field = selected == null ? null : selected.GetComponent<TMPro.TMP_InputField>();
+            if (field == null || !Touchable(selected) || !field.IsInteractable()) return "no input field is selected";
+            for (int i = 1; i <= text.Length; i++) field.text = text.Substring(0, i);
+            field.onEndEdit.Invoke(field.text);
+            Engine.Frames(30);
+            return "typed into " + PathOf(selected.transform);
+        }
+
+        /// <summary>A command line typed into the debug log window's command input, which only the open window shows.</summary>
+        public static string RunConsoleCommand(string commandLine)
+        {
+            if (!DebugConsole.IsVisible()) return "the console is closed";
+            IngameDebugConsole.DebugLogConsole.ExecuteCommand(commandLine);
+            Engine.Frames(30);
+            return "ran " + commandLine;
         }
 
         //======================================================================
@@ -168,6 +237,46 @@ namespace Example
             return "menus: " + (menus.Count == 0 ? "none" : string.Join(", ", menus)) + " | " + level + state;
         }
 
+        static string At(Vector3 p) => $"({p.x:0.0}, {p.y:0.0}, {p.z:0.0})";
+
+        /// <summary>
+        /// What the screen would show: each visible text and input field with its path, and during a
+        /// level the runner's colour, the bricks that it can collect on its stage, a key or power-up
+        /// there, the stage's bridges and each rival.
+        /// </summary>
+        public static string Look()
+        {
+            var text = new System.Text.StringBuilder();
+            var cameras = UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
+            foreach (var root in Roots())
+            {
+                foreach (var label in root.GetComponentsInChildren<Behaviour>())
+                {
+                    string value = label is TMPro.TMP_Text tmp && tmp.color.a > 0f ? tmp.text : (label as TMPro.TMP_InputField)?.text;
+                    if (string.IsNullOrEmpty(value) || !label.enabled) continue;
+                    // A text in the world shows while a camera sees it; one on a canvas, unless its canvas or a group hides it.
+                    bool shown = label is TMPro.TextMeshPro
+                        ? cameras.Select(c => c.WorldToViewportPoint(label.transform.position)).Any(v => v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f)
+                        : Shown(label.transform, group => group.alpha <= 0f);
+                    if (shown) text.AppendLine(PathOf(label.transform) + ": " + value);
+                }
+            }
+            var player = LevelGenerator.instance == null ? null : LevelGenerator.instance.Player;
+            var state = GameManager.instance == null ? GameManager.State.NONE : GameManager.instance.GetState();
+            if (player == null || state != GameManager.State.PLAYING && state != GameManager.State.READY_TO_PLAY) return text.ToString();
+
+            var stage = LevelGenerator.instance.LevelStages[player.currentStage];
+            var bricks = stage.GetColoredCollectibles(player.color).Where(c => c.CanBeCollected(player.color) && c.gameObject.activeInHierarchy);
+            text.AppendLine($"runner colour {player.color}, at {At(player.transform.position)}, stage {player.currentStage}, bricks {player.GetCollectiblesCount()}");
+            text.AppendLine("its bricks on the stage: " + string.Join(" ", bricks.Select(c => At(c.transform.position))));
+            foreach (var key in stage.GetComponentsInChildren<KeyController>().Where(k => !k.collected)) text.AppendLine("key at " + At(key.transform.position));
+            foreach (var powerUp in stage.GetComponentsInChildren<PowerUp>()) text.AppendLine("power-up at " + At(powerUp.transform.position));
+            foreach (var bridge in stage.Bridges) text.AppendLine($"bridge from {At(bridge.transform.position)} to {At(bridge.endPosition)}");
+            foreach (var (rival, i) in LevelGenerator.instance.NonPlayers.Select((r, i) => (r, i + 1)))
+                text.AppendLine($"rival {i} at {At(rival.transform.position)}, stage {rival.currentStage}, bricks {rival.GetCollectiblesCount()}");
+            return text.ToString();
+        }
+
         //======================================================================
         // Commands
         //======================================================================
@@ -178,6 +287,7 @@ namespace Example
             var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return true;
             var inv = System.Globalization.CultureInfo.InvariantCulture;
+            string rest = line.Trim().Substring(words[0].Length).Trim();
             switch (words[0])
             {
                 case "quit":
@@ -185,17 +295,30 @@ namespace Example
                 case "tap":
                     Tap();
                     break;
-                case "drag" when words.Length == 4:
-                    Drag(float.Parse(words[1], inv), float.Parse(words[2], inv), float.Parse(words[3], inv));
+                case "drag" when words.Length == 4 || words.Length == 6:
+                    Vector2? from = words.Length == 6 ? new Vector2(float.Parse(words[4], inv), float.Parse(words[5], inv)) : null;
+                    Drag(float.Parse(words[1], inv), float.Parse(words[2], inv), float.Parse(words[3], inv), from);
                     break;
                 case "press" when words.Length == 2:
                     output.WriteLine(Press(words[1]));
+                    break;
+                case "key" when words.Length == 2 && Enum.TryParse(words[1], true, out KeyCode key):
+                    Key(key);
+                    break;
+                case "type" when words.Length > 1:
+                    output.WriteLine(Type(rest));
+                    break;
+                case "console" when words.Length > 1:
+                    output.WriteLine(RunConsoleCommand(rest));
+                    break;
+                case "look":
+                    output.Write(Look());
                     break;
                 case "frames" when words.Length == 2:
                     Engine.Frames(int.Parse(words[1], inv));
                     break;
                 default:
-                    output.WriteLine("commands: tap | drag dx dy seconds | press <object path> | frames N | quit");
+                    output.WriteLine("commands: tap | drag dx dy seconds [x y] | press <object path> | key <KeyCode> | type <text> | console <command line> | look | frames N | quit");
                     return true;
             }
             output.WriteLine(Status());

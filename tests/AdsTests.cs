@@ -37,7 +37,7 @@ namespace Game.Tests
         static void PlayAndWin()
         {
             Host.Tap();
-            Host.RunUntil(() => GameManager.instance.GetState() == GameManager.State.PLAYING, 120);
+            Assert.True(Host.RunUntil(() => GameManager.instance.GetState() == GameManager.State.PLAYING, 120));
             DebugLogConsole.ExecuteCommand("win");
             Engine.Frames(120);
         }
@@ -45,7 +45,7 @@ namespace Game.Tests
         /// <summary>Level 4 opens the rate offer first; its close button shows after 3 s.</summary>
         static void CloseRateOffer()
         {
-            Host.RunUntil(() => Host.Find("UiManager/Canvas/RateOffer/Box/CloseButton").activeInHierarchy, 300);
+            Assert.True(Host.RunUntil(() => Host.Find("UiManager/Canvas/RateOffer/Box/CloseButton").activeInHierarchy, 300));
             Host.Press("UiManager/Canvas/RateOffer/Box/CloseButton");
         }
 
@@ -140,7 +140,7 @@ namespace Game.Tests
             Assert.Equal(0, Interstitials);
 
             DebugLogConsole.ExecuteCommand("bonus 1");
-            Host.RunUntil(() => LevelManager.instance.IsBonusLevel() && GameManager.instance.GetState() == GameManager.State.READY_TO_PLAY, 600);
+            Assert.True(Host.RunUntil(() => LevelManager.instance.IsBonusLevel() && GameManager.instance.GetState() == GameManager.State.READY_TO_PLAY, 600));
             Engine.Frames(60);
             PlayAndWin();
             Assert.Equal(0, Interstitials);

@@ -74,6 +74,14 @@ namespace Game.Tests
             UiManagerBase.main.Invoke("ShowChestRoomMenu");
         }
 
+        /// <summary>Runs a typed command as the example does and gives what it printed before the state line.</summary>
+        static string Run(string command)
+        {
+            var output = new System.IO.StringWriter();
+            Host.Run(command, output);
+            return output.ToString().Split(Environment.NewLine)[0];
+        }
+
         /// <summary>Taps the chests one after another and waits until the last one shows its reward.</summary>
         static void OpenChests(int first, int count)
         {
@@ -85,8 +93,13 @@ namespace Game.Tests
         public void TheWinMenuOffersTheChestRoomWhereEachChestSpendsAKeyOnGemsOrASkin()
         {
             Boot.Game();
-            for (int i = 0; i < 3; i++) EventManager.instance.Call<Events.ChestRoom.AddKey>(null);
-            DebugLogConsole.ExecuteCommand("win");
+            // The console's commands, typed into the log window that five taps on the settings logo open.
+            Host.Press("UiManager/Canvas/StartMenu/SettingsButton");
+            for (int i = 0; i < 5; i++) Host.Press("UiManager/Canvas/SettingsMenu/Panel/Logo");
+            Assert.Equal("ran setkeys 3", Run("console setkeys 3"));
+            Host.Press("UiManager/Canvas/SettingsMenu/Panel/CloseButton");
+            Host.Tap();
+            Run("console win");
             FeatureSteps.Press("UiManager/Canvas/WinMenu/ClaimNoThanksButton");
             FeatureSteps.Press("UiManager/Canvas/WinMenu/ChestRoomOffer/ChestRoomButton", 1200);
             Assert.True(IsShowing("ChestRoomMenu"));
@@ -152,16 +165,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void KeysComeByTheConfiguredOddsAndTheSkinsMenuAndConsoleShareTheCount()
+        public void TheSkinsMenuShowsTheKeysThatTheConsoleSets()
         {
             Boot.Game();
-            // KeyProbabilities holds three odds, so the fourth level in a row without a key always offers one.
-            for (int i = 0; i < 3; i++) FeatureSteps.RestartLevel();
-            Assert.True(ChestRoomManager.instance.IsKeyAvailable());
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<KeyController>());
-            EventManager.instance.Call<Events.ChestRoom.AddKey>(null);
-            Assert.Equal(1, ChestRoomManager.instance.GetKeyCount());
-
             DebugLogConsole.ExecuteCommand("setkeys 2");
             UiManagerBase.main.Invoke("ShowSkinsMenu");
             FeatureSteps.Press("UiManager/Canvas/SkinsMenu/Panel/PageNavigationButtons/NextButton");

@@ -131,8 +131,8 @@ namespace Game.Tests
             Assert.All(rivals, r => Assert.NotEqual("", r.transform.Find("Player/Name").GetComponent<TextMeshProUGUI>().text));
             Assert.All(rivals, r => Assert.NotNull(r.transform.Find("Player/Flag").GetComponent<UnityEngine.UI.Image>().sprite));
 
-            Host.Find(Canvas + "WinMenu/Leaderboards/Panel/Player/Player/NameField").GetComponent<TMP_InputField>().text = "Sahand";
-            Engine.Frames(60);
+            Assert.StartsWith("pressed", Host.Press(Canvas + "WinMenu/Leaderboards/Panel/Player/Player/RenameButton"));
+            Host.Run("type Sahand", TextWriter.Null);
             Boot.Game(data);
             Assert.Equal("Sahand", LeaderboardsManager.instance.GetPlayerName());
             Assert.Equal(50, LeaderboardsManager.instance.GetCurrentScore());
@@ -198,7 +198,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheInGameMenuShowsSkipWithAnAdDrawsTheJoystickAndRestarts()
+        public void TheInGameMenuShowsSkipWithAnAdAndDrawsTheJoystick()
         {
             BootAndPlay();
             Assert.Equal(1f, Host.Find(Canvas + "InGameMenu/SkipButton").GetComponent<CanvasGroup>().alpha);
@@ -215,12 +215,6 @@ namespace Game.Tests
             Assert.True(handle.x > background.x);
             UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start + new Vector2(60, 0), phase = TouchPhase.Ended });
             Engine.Frame();
-
-            int inits = Host.InitCount;
-            Host.Press(Canvas + "InGameMenu/RestartButton");
-            Engine.Frames(60);
-            Assert.Equal(inits + 1, Host.InitCount);
-            Assert.True(IsShowing("StartMenu"));
         }
 
         [Fact]

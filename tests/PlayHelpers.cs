@@ -107,8 +107,7 @@ namespace Game.Tests
         public static bool CrossBridge(CraftableBridge bridge)
         {
             int stage = Player.currentStage;
-            WalkTo(bridge.transform.position - Vector3.forward);
-            return Steer(() => bridge.endPosition + Vector3.forward, () => Player.currentStage > stage);
+            return WalkTo(bridge.transform.position - Vector3.forward) && Steer(() => bridge.endPosition + Vector3.forward, () => Player.currentStage > stage);
         }
 
         /// <summary>Gathers ten bricks and crosses the current stage's first bridge.</summary>

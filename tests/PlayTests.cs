@@ -59,7 +59,7 @@ namespace Game.Tests
             var foreign = Stage(0).GetComponentsInChildren<Collectible>().Where(c => c.Color != Player.color && c.transform.localScale.x > 0)
                 .OrderBy(c => FlatDistance(c.transform.position, Player.transform.position)).First();
 
-            WalkTo(foreign.transform.position);
+            Assert.True(WalkTo(foreign.transform.position));
             Assert.False(foreign.Collected);
             Assert.True(CollectOwnBricks(3));
             Engine.Frames(30);
@@ -82,7 +82,7 @@ namespace Game.Tests
             WithoutRivals();
             var bridge = Stage(0).Bridges[0];
             Assert.True(CollectOwnBricks(10));
-            WalkTo(bridge.transform.position - Vector3.forward);
+            Assert.True(WalkTo(bridge.transform.position - Vector3.forward));
             int carried = Player.GetCollectiblesCount(), left = 0;
 
             Assert.True(Steer(() => bridge.endPosition + Vector3.forward, () => (left = Player.GetCollectiblesCount()) >= 0 && Player.currentStage == 1));
@@ -103,7 +103,7 @@ namespace Game.Tests
             Host.Tap();
             WithoutRivals();
             var elevator = Stage(0).GetComponentInChildren<Elevator>();
-            WalkTo(elevator.transform.position);
+            Assert.True(WalkTo(elevator.transform.position));
             Assert.True(Host.RunUntil(() => Player.currentStage == 1, 120));
             Assert.Equal(LevelMaps.DeviceHeight, Player.transform.position.y, 1);
             Assert.True(WalkTo(Player.transform.position + 14f * Vector3.forward));
@@ -116,7 +116,7 @@ namespace Game.Tests
 
             var ladder = Stage(1).GetComponentInChildren<Ladder>().GetComponent<CraftableBridge>();
             Assert.True(CollectOwnBricks((int)LevelMaps.DeviceHeight));
-            WalkTo(ladder.transform.position - 2.5f * Vector3.forward);
+            Assert.True(WalkTo(ladder.transform.position - 2.5f * Vector3.forward));
             Assert.True(Steer(() => Player.transform.position + Vector3.forward, () => Player.currentStage == 2, 300));
             Engine.Frames(30);
             Assert.Equal(ladder.GetComponentsInChildren<CraftPiece>().Length, ladder.GetColorCraftPiecesCount(Player.color));
@@ -147,7 +147,7 @@ namespace Game.Tests
             Host.Tap();
             var fails = Record<Events.Progression.Fail>();
             var trampoline = Stage(0).GetComponentInChildren<Trampoline>();
-            Steer(() => trampoline.transform.position, () => Player.currentStage == 1);
+            Assert.True(Steer(() => trampoline.transform.position, () => Player.currentStage == 1));
 
             Assert.True(Host.RunUntil(() => fails.Count > 0, 3000));
 
@@ -164,7 +164,7 @@ namespace Game.Tests
             Boot.Game();
             LoadLevel(2);
             Host.Press("UiManager/Canvas/StartMenu/ExtraBlocksButton");
-            Host.RunUntil(() => Player.GetCollectiblesCount() == 10, 600);
+            Assert.True(Host.RunUntil(() => Player.GetCollectiblesCount() == 10, 600));
             Host.Tap();
             var knockOuts = Count<Events.Game.PlayerKnockOutEnemy>();
             // Runs at the nearest rival that carries some bricks, but fewer.
@@ -211,10 +211,10 @@ namespace Game.Tests
             WithoutRivals();
             var fails = Record<Events.Progression.Fail>();
             var trampoline = Stage(0).GetComponentInChildren<Trampoline>();
-            Steer(() => trampoline.transform.position, () => Player.currentStage == 1);
+            Assert.True(Steer(() => trampoline.transform.position, () => Player.currentStage == 1));
             Engine.Frames(60);
 
-            Steer(() => Player.transform.position + Vector3.right, () => fails.Count > 0);
+            Assert.True(Steer(() => Player.transform.position + Vector3.right, () => fails.Count > 0));
             Engine.Frames(60);
 
             Assert.Equal(50, fails.Single().progressPercent);
@@ -268,8 +268,8 @@ namespace Game.Tests
             WithoutRivals();
             Engine.Frames(60);
             var revives = Count<Events.Progression.Revive>();
-            Steer(() => Player.transform.position - Vector3.right, () => GameManager.instance.GetState() == GameManager.State.FAILED);
-            Host.RunUntil(() => IsShowing("FailMenu"), 120);
+            Assert.True(Steer(() => Player.transform.position - Vector3.right, () => GameManager.instance.GetState() == GameManager.State.FAILED));
+            Assert.True(Host.RunUntil(() => IsShowing("FailMenu"), 120));
 
             Host.Press("UiManager/Canvas/FailMenu/SecondChance/AdButton");
             Assert.True(Host.RunUntil(() => revives() > 0, 600));
@@ -296,7 +296,7 @@ namespace Game.Tests
             float start = Time.time;
             var gemItems = Count<Events.Progression.AddItem>();
 
-            CollectOwnBricks(8);
+            Assert.True(CollectOwnBricks(8));
             int collected = Player.GetCollectiblesCount();
             Assert.True(Host.RunUntil(() => IsShowing("BonusWinMenu"), 1500));
 
@@ -334,6 +334,7 @@ namespace Game.Tests
         public void TheExtraBlocksAdGivesTenBricksOncePerLevel()
         {
             Boot.Game();
+            Assert.False(Host.Find("UiManager/Canvas/StartMenu/ExtraBlocksButton").activeInHierarchy);
             LoadLevel(2);
 
             Host.Press("UiManager/Canvas/StartMenu/ExtraBlocksButton");

@@ -9,27 +9,11 @@ namespace Game.Tests
 {
     public class RoadMapTests
     {
-        /// <summary>Runs a console command that reloads the game scene, until its Init has passed.</summary>
-
-
         static float CameraZ => Host.Find("RoadMap/Camera").transform.localPosition.z;
 
-        /// <summary>A drag by dy pixels from the bottom quarter of the screen, off the current level's button.</summary>
-        static void Drag(float dy, int frames)
-        {
-            var start = new Vector2(Screen.width / 2f, Screen.height / 4f);
-            var step = new Vector2(0f, dy / frames);
-            UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start, phase = TouchPhase.Began });
-            Engine.Frame();
-            for (int i = 1; i <= frames; i++)
-            {
-                UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start + step * i, deltaPosition = step, phase = TouchPhase.Moved });
-                Engine.Frame();
-            }
-            UnityEngine.Input.SetTouches(new Touch { fingerId = 0, position = start + step * frames, phase = TouchPhase.Ended });
-            Engine.Frame();
-            UnityEngine.Input.SetTouches();
-        }
+        /// <summary>The example's drag by dy pixels over seconds from the bottom quarter of the screen, off the current level's button.</summary>
+        static void Drag(float dy, float seconds) =>
+            Host.Run(System.FormattableString.Invariant($"drag 0 {dy} {seconds} {Screen.width / 2} {Screen.height / 4}"), System.IO.TextWriter.Null);
 
         static void AssertColor(Color expected, Color actual)
         {
@@ -67,14 +51,14 @@ namespace Game.Tests
             int chunkObjects = Object.FindObjectsOfType<RoadMapChunk>(true).Length;
 
             float z = CameraZ;
-            Drag(-Screen.height / 2f, 30);
+            Drag(-Screen.height / 2f, 0.5f);
             float released = CameraZ;
             Assert.True(released > z);
             Engine.Frames(60);
             Assert.True(CameraZ > released);
             Assert.True(RoadMap.instance.IsVisible());
 
-            for (int i = 0; i < 10; i++) Drag(-Screen.height, 10);
+            for (int i = 0; i < 10; i++) Drag(-Screen.height, 1 / 6f);
             Engine.Frames(120);
             Assert.True(CameraZ > 5f);
             Assert.Equal(chunkObjects, Object.FindObjectsOfType<RoadMapChunk>(true).Length);
@@ -97,20 +81,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PaletteManagerColoursTheColoredElementAndThePaletteMaterialsAndRaisesPaletteChanged()
+        public void PaletteManagerColoursTheColoredElementAndThePaletteMaterialsAndTheWorldColoursFollow()
         {
             Boot.Game();
-            int changed = 0;
-            EventManager.instance.AddListener<PaletteChanged>(new object(), () => changed++);
             LoadLevel(3);
             AssertColor(new Color(0.9f, 0.4f, 0.3f), Host.Find("RoadMap/PlayerMarker").GetComponent<MeshRenderer>().sharedMaterial.color);
 
+            Camera.main.backgroundColor = Color.black;
             PaletteManager.instance.SetActivePalette("decorations", "night");
 
             Color.RGBToHSV(new Color(0.1f, 0.3f, 0.5f), out float h, out float s, out float v);
             var decoration = RoadMapManager.instance.GetCurrentWorld().decorationPrefab.GetComponent<MeshRenderer>().sharedMaterial;
             AssertColor(Color.HSVToRGB(h + 0.05f, s, v + 0.1f), decoration.color);
-            Assert.Equal(1, changed);
+            // RoadMapManager sets the world's colours again on PaletteChanged.
+            AssertColor(RoadMapManager.instance.GetCurrentWorld().backgroundColor, Camera.main.backgroundColor);
         }
     }
 }

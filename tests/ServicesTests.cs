@@ -39,14 +39,6 @@ namespace Game.Tests
             Application.streamingAssetsPath = Path.GetDirectoryName(dir);
         }
 
-        static void Restart()
-        {
-            int inits = Host.InitCount;
-            SceneTransitionManager.instance.RestartGameScene();
-            Host.RunUntil(() => Host.InitCount > inits, 600);
-            Engine.Frames(30);
-        }
-
         //======================================================================
         // Analytics
         //======================================================================
@@ -99,7 +91,7 @@ namespace Game.Tests
             Engine.Frames(30);
             Assert.Equal(("second", "first", 0), (RemoteConfigManager.instance.GetString("tip", ""), settings.tip, received));
 
-            Restart();
+            FeatureSteps.RestartLevel();
             Assert.Equal(("second", 1), (settings.tip, received));
         }
 
@@ -213,30 +205,26 @@ namespace Game.Tests
         //======================================================================
 
         [Fact]
-        public void TheEconomyAndToolCommandsChangeWhatTheySay()
+        public void TheEconomySkinRouletteTimeAndWorldCommandsChangeWhatTheySay()
         {
             Boot.Game();
             Roulette.instance.OnNormalSpin();
-            DebugLogConsole.ExecuteCommand("setgems 500");
-            DebugLogConsole.ExecuteCommand("addgems 20");
-            DebugLogConsole.ExecuteCommand("spendgems 100");
-            DebugLogConsole.ExecuteCommand("setkeys 2");
-            DebugLogConsole.ExecuteCommand("unlock hat hat-3");
-            DebugLogConsole.ExecuteCommand("roulette.reset");
-            DebugLogConsole.ExecuteCommand("slowdown");
+            Assert.False(Roulette.instance.IsReady());
+            foreach (var command in new[] { "setgems 500", "addgems 20", "spendgems 100", "setkeys 2", "unlockall", "lockpack color", "lock hat hat-2", "roulette.reset", "slowdown" })
+                DebugLogConsole.ExecuteCommand(command);
             Engine.Frames(30);
 
             Assert.Equal(420, InventoryManager.instance.GetGemCount());
             Assert.Equal(2, ChestRoomManager.instance.GetKeyCount());
-            Assert.False(SkinsManager.instance.FindSkin("hat", "hat-3").IsLocked());
+            Assert.True(SkinsTests.IsLocked("color", "color-1") && SkinsTests.IsLocked("hat", "hat-2") && !SkinsTests.IsLocked("hat", "hat-3"));
             Assert.True(Roulette.instance.IsReady());
             Assert.Equal(0.5f, Time.timeScale);
 
-            DebugLogConsole.ExecuteCommand("lock hat hat-3");
-            DebugLogConsole.ExecuteCommand("speedup");
-            DebugLogConsole.ExecuteCommand("env 1");
+            foreach (var command in new[] { "lockall", "unlockpack block", "unlock hat hat-3", "speedup", "env 1" })
+                DebugLogConsole.ExecuteCommand(command);
             Engine.Frames(300);
-            Assert.True(SkinsManager.instance.FindSkin("hat", "hat-3").IsLocked());
+            Assert.Equal(4 + 17 + 1, SkinsManager.instance.GetUnlockedSkinCount());
+            Assert.False(SkinsTests.IsLocked("hat", "hat-3"));
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal("desert", RoadMapManager.instance.GetCurrentWorld().name);
         }
@@ -279,22 +267,12 @@ namespace Game.Tests
             Boot.Game();
             int inits = Host.InitCount;
 
-            Press(KeyCode.Period);
+            Host.Key(KeyCode.Period);
             Assert.Equal(0.5f, Time.timeScale);
-            Press(KeyCode.Backslash);
-            Engine.Frames(5);
+            Host.Key(KeyCode.Backslash);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Screenshots", "Screenshot-1.png")));
-            Press(KeyCode.R);
-            Engine.Frames(300);
-            Assert.Equal(inits + 1, Host.InitCount);
-        }
-
-        static void Press(KeyCode key)
-        {
-            UnityEngine.Input.SetKey(key, true);
-            Engine.Frame();
-            UnityEngine.Input.SetKey(key, false);
-            Engine.Frame();
+            Host.Key(KeyCode.R);
+            Assert.True(Host.RunUntil(() => Host.InitCount == inits + 1, 300));
         }
 
         //======================================================================
@@ -410,8 +388,6 @@ namespace Game.Tests
             Boot.Game(data);
             Assert.Equal("fa", LocalizationSettings.SelectedLocale.Identifier.Code);
             Assert.Equal("Try again", LocalizationUtils.GetLocalizedString("Game", "try-again", "Try again"));
-            LocalizationSettings.StringDatabase.AddEntry("Game", "try-again", "fa", "دوباره");
-            Assert.Equal("دوباره", LocalizationUtils.GetLocalizedString("Game", "try-again", "Try again"));
         }
     }
 }

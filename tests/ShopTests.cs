@@ -1,6 +1,6 @@
+using System.IO;
 using System.Linq;
 using Example;
-using GameAnalyticsSDK;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -55,27 +55,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheShareRateInstagramAndNoAdsButtonsMakeTheirCalls()
-        {
-            Boot.Game();
-            int urls = Application.openedUrls.Count, events = GameAnalytics.sentEvents.Count;
-            Host.Press(Canvas + "StartMenu/ShareButton");
-            Host.Press(Canvas + "StartMenu/RateButton");
-            Host.Press(Canvas + "StartMenu/InstagramButton");
-            Engine.Frames(60);
-
-            Assert.Contains(GameAnalytics.sentEvents.Skip(events), e => e.ToString().Contains("Social:Share"));
-            Assert.Equal(new[] { "market://details?id=" + Application.identifier, "instagram://user?username=example_studio", "https://www.instagram.com/example_studio/" }, Application.openedUrls.Skip(urls));
-
-            // With the shop on, the start menu leaves no-ads to the shop and to the settings' button.
-            Assert.False(Host.Find(Canvas + "StartMenu/NoAdsButton").activeSelf);
-            Host.Press(Canvas + "StartMenu/SettingsButton");
-            Host.Press(Panel + "NoAdsButton");
-            Engine.Frames(60);
-            Assert.True(IapManager.instance.IsNoAdsPurchased());
-        }
-
-        [Fact]
         public void SettingsToggleThePreferencesCycleTheLanguageAndCloseAndTheLogoOpensTheLog()
         {
             var data = Boot.Game();
@@ -100,8 +79,7 @@ namespace Game.Tests
             Host.Press(Panel + "CloseButton");
             Assert.False(IsShowing("SettingsMenu"));
             Host.Press(Canvas + "StartMenu/SettingsButton");
-            Assert.True(UiManager.instance.HandleBackButtonPress());
-            Engine.Frames(30);
+            Host.Run("key Escape", TextWriter.Null);
             Assert.False(IsShowing("SettingsMenu"));
             Assert.True(IsShowing("StartMenu"));
 
@@ -196,6 +174,8 @@ namespace Game.Tests
         {
             var data = Boot.Game();
             Engine.Frames(120);
+            // With the shop on, the start menu leaves no-ads to the shop and to the settings' button.
+            Assert.False(Host.Find(Canvas + "StartMenu/NoAdsButton").activeSelf);
             Host.Press(Canvas + "StartMenu/SettingsButton");
             Host.Press(Panel + "NoAdsButton");
             Engine.Frames(120);

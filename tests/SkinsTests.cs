@@ -19,13 +19,12 @@ namespace Game.Tests
 
         public SkinsTests() => DailyTests.ResetMissionTypes();
 
-        static bool IsLocked(string pack, string id) => SkinsManager.instance.FindSkin(pack, id).IsLocked();
+        internal static bool IsLocked(string pack, string id) => SkinsManager.instance.FindSkin(pack, id).IsLocked();
 
         static void PressTab(string pack)
         {
             var tab = UnityEngine.Object.FindObjectsOfType<SkinsMenuTabButton>().First(t => t.GetSkinPackId() == pack);
-            tab.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Engine.Frames(30);
+            Assert.StartsWith("pressed", Host.Press(Host.PathOf(tab.transform)));
         }
 
         [Fact]
@@ -153,27 +152,6 @@ namespace Game.Tests
             var prizes = roulette.GetUsedRewards().Select(i => roulette.Config.GetPrizes()[i]).ToList();
             Assert.Equal(gems + prizes.Where(p => p.type == Roulette.PrizeType.GEM).Sum(p => p.count), FeatureSteps.Gems);
             Assert.Equal(unlocked + prizes.Count(p => p.type == Roulette.PrizeType.SKIN), SkinsManager.instance.GetUnlockedSkinCount());
-        }
-
-        [Fact]
-        public void TheConsoleLocksAndUnlocksSkinsAndResetsTheRouletteTimer()
-        {
-            Boot.Game();
-            DebugLogConsole.ExecuteCommand("unlockall");
-            Assert.Equal(0, SkinsManager.instance.GetLockedSkinCount());
-            DebugLogConsole.ExecuteCommand("lockpack color");
-            DebugLogConsole.ExecuteCommand("lock hat hat-2");
-            Assert.True(IsLocked("color", "color-1") && IsLocked("hat", "hat-2") && !IsLocked("hat", "hat-3"));
-            DebugLogConsole.ExecuteCommand("lockall");
-            DebugLogConsole.ExecuteCommand("unlockpack block");
-            DebugLogConsole.ExecuteCommand("unlock hat hat-3");
-            Assert.Equal(4 + 17 + 1, SkinsManager.instance.GetUnlockedSkinCount());
-            Assert.False(IsLocked("hat", "hat-3"));
-
-            Roulette.instance.OnNormalSpin();
-            Assert.False(Roulette.instance.IsReady());
-            DebugLogConsole.ExecuteCommand("roulette.reset");
-            Assert.True(Host.RunUntil(() => Roulette.instance.IsReady(), 10));
         }
     }
 }

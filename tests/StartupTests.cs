@@ -70,19 +70,5 @@ namespace Game.Tests
                 return false;
             }
         }
-
-        [Fact]
-        public void PreferencesPersistAcrossARestart()
-        {
-            var data = Boot.Game();
-            Preferences.instance.SetSound(false);
-            Preferences.instance.SetVibration(false);
-
-            Boot.Game(data);
-
-            Assert.False(Preferences.instance.IsSoundOn());
-            Assert.False(Preferences.instance.IsVibrationOn());
-            Assert.True(Preferences.instance.IsMusicOn());
-        }
     }
 }

@@ -16,7 +16,7 @@ namespace Example
         /// <summary>
         /// StartMenu finds its buttons by name, fills "ButtonsBar" from CommonUiConfig with the
         /// prefabs of its StartMenuConfig, and hides "BottomBar" when there is no banner.
-        /// UiManager toggles "ExtraBlocksButton" on PreInit.
+        /// "ExtraBlocksButton" starts inactive: UiManager activates it on PreInit from level 2.
         /// </summary>
         static StartMenu BuildStartMenu(Transform canvas)
         {
@@ -37,6 +37,7 @@ namespace Example
             extraBlocks.gameObject.AddComponent<Image>();
             extraBlocks.gameObject.AddComponent<Button>().onClick.AddListener(extraBlocks.OnClick);
             Text("Text", extraBlocks.transform, "+10");
+            extraBlocks.gameObject.SetActive(false);
 
             BottomStrip(UiObj("ButtonsBar", t, typeof(HorizontalLayoutGroup)), 150, 15);
             var bottomBar = UiObj("BottomBar", t, typeof(Image));

@@ -81,6 +81,7 @@ namespace AdiveryUnity {
             zone.state = ZoneState.Showing;
             zone.readyAt = Now + showDuration;
             shownAds.Add(placementId);
+            Debug.Log("Adivery: showing an ad of " + placementId);
         }
 
         internal static void ReportError(AdiveryError error) {
@@ -173,6 +174,7 @@ namespace AdiveryUnity {
                 }
                 else if (zone.state == ZoneState.Showing) {
                     StartLoading(zone);
+                    Debug.Log("Adivery: the ad of " + zone.placementId + " closed" + (zone.rewarded ? unrewardedZones.Contains(zone.placementId) ? " unrewarded" : " rewarded" : ""));
                     if (zone.rewarded) {
                         var reward = new AdiveryReward { PlacementId = zone.placementId, IsRewarded = !unrewardedZones.Contains(zone.placementId) };
                         foreach (var l in listeners.ToArray()) l.RaiseRewardedAdClosed(reward);

@@ -1,4 +1,4 @@
-// Stand-in for the GameAnalytics SDK: records every event sent and serves remote-config values from a local settings file.
+// Stand-in for the GameAnalytics SDK: records and logs every event sent and serves remote-config values from a local settings file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,7 @@ namespace GameAnalyticsSDK {
 
     public enum GAResourceFlowType { Undefined = 0, Source = 1, Sink = 2 }
 
-    /// <summary>The answers to an iOS tracking-authorization request; each has an empty default.</summary>
+    /// <summary>The answers to an iOS tracking-authorization request.</summary>
     public interface IGameAnalyticsATTListener {
         void GameAnalyticsATTListenerNotDetermined();
         void GameAnalyticsATTListenerRestricted();
@@ -109,7 +109,11 @@ namespace GameAnalyticsSDK {
         public static string GetRemoteConfigsValueAsString(string key, string defaultValue) =>
             key != null && remoteConfigs.TryGetValue(key, out var value) ? value : defaultValue;
 
-        static void Record(string kind, params object[] values) => sentEvents.Add(new GASentEvent(kind, values));
+        static void Record(string kind, params object[] values) {
+            var sent = new GASentEvent(kind, values);
+            sentEvents.Add(sent);
+            Debug.Log("GameAnalytics: " + sent);
+        }
 
         static void LoadRemoteConfigs() {
             remoteConfigs.Clear();

@@ -23,8 +23,14 @@ namespace IngameDebugConsole {
 
         public bool IsVisible() => logWindowVisible;
 
-        public void ShowLogWindow() => logWindowVisible = true;
+        public void ShowLogWindow() {
+            logWindowVisible = true;
+            Debug.Log("Debug log window shown");
+        }
 
-        public void HideLogWindow() => logWindowVisible = false;
+        public void HideLogWindow() {
+            logWindowVisible = false;
+            Debug.Log("Debug log window hidden");
+        }
     }
 }

@@ -66,25 +66,10 @@ namespace UnityEngine.Localization.Settings {
         public bool IsDone => true;
     }
 
-    /// <summary>
-    /// String lookups. The game ships no tables here, so a key that no host-added entry holds gives null,
-    /// and the game's own fallback text is used.
-    /// </summary>
+    /// <summary>String lookups. The game ships no tables here, so every lookup gives null, and the game's own fallback text is used.</summary>
     public class LocalizedStringDatabase {
-        readonly Dictionary<(string table, string key, string code), string> entries = new Dictionary<(string, string, string), string>();
-
-        /// <summary>Host API: adds one translated entry.</summary>
-        public void AddEntry(string table, string key, string localeCode, string value) => entries[(table, key, localeCode)] = value;
-
-        public void Clear() => entries.Clear();
-
         public string GetLocalizedString(string tableReference, string tableEntryReference, Locale locale = null,
-            FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments) {
-            locale = locale ?? LocalizationSettings.SelectedLocale;
-            string code = locale != null ? locale.Identifier.Code : "";
-            if (!entries.TryGetValue((tableReference, tableEntryReference, code), out var value)) return null;
-            return arguments != null && arguments.Length > 0 ? string.Format(value, arguments) : value;
-        }
+            FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings, params object[] arguments) => null;
     }
 
     public static class LocalizationSettings {
@@ -132,9 +117,6 @@ namespace UnityEngine.Localization.Settings {
         }
 
         /// <summary>Until the host lists its own, the build holds English only.</summary>
-        static void ResetToDefault() {
-            StringDatabase.Clear();
-            SetAvailableLocales("en");
-        }
+        static void ResetToDefault() => SetAvailableLocales("en");
     }
 }

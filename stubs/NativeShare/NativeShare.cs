@@ -1,4 +1,4 @@
-// Stand-in for the NativeShare plugin: Share records what would go to Android's share sheet.
+// Stand-in for the NativeShare plugin: Share records and logs what would go to Android's share sheet.
 using System.Collections.Generic;
 using UnityEngine;
 using NativeShareNamespace;
@@ -50,5 +50,8 @@ public class NativeShare {
         return this;
     }
 
-    public void Share() => sharedItems.Add(item.Copy());
+    public void Share() {
+        sharedItems.Add(item.Copy());
+        Debug.Log("Share: " + item.text + (item.files.Count > 0 ? " with " + string.Join(", ", item.files) : ""));
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for NiceVibrations' Android vibrator bridge: a phone with amplitude control on API 33 that records each pulse.
+// Stand-in for NiceVibrations' Android vibrator bridge: a phone with amplitude control on API 33 that records and logs each pulse.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -37,7 +37,9 @@ namespace MoreMountains.NiceVibrations {
         public static void AndroidVibrate(long[] pattern, int[] amplitudes, int repeat, bool threaded = false) =>
             Record((long[])pattern.Clone(), (int[])amplitudes.Clone(), repeat);
 
-        static void Record(long[] pattern, int[] amplitudes, int repeat) =>
+        static void Record(long[] pattern, int[] amplitudes, int repeat) {
             pulses.Add(new MMNVAndroidPulse { pattern = pattern, amplitudes = amplitudes, repeat = repeat, time = Time.realtimeSinceStartup });
+            Debug.Log("Vibration: " + string.Join(", ", pattern) + " ms at amplitude " + string.Join(", ", amplitudes));
+        }
     }
 }

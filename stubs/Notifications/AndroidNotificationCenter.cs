@@ -1,7 +1,6 @@
-// Stand-in for Unity Mobile Notifications on Android: records the channels and the scheduled notifications.
+// Stand-in for Unity Mobile Notifications on Android: records and logs the channels and the scheduled and cancelled notifications.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace Unity.Notifications.Android {
@@ -46,9 +45,6 @@ namespace Unity.Notifications.Android {
         /// <summary>Notifications waiting for their fire time, by id.</summary>
         public static readonly Dictionary<int, AndroidNotificationIntentData> scheduledNotifications = new Dictionary<int, AndroidNotificationIntentData>();
 
-        /// <summary>Notifications delivered and still shown in the tray, by id.</summary>
-        public static readonly Dictionary<int, AndroidNotificationIntentData> displayedNotifications = new Dictionary<int, AndroidNotificationIntentData>();
-
         /// <summary>What GetLastNotificationIntent answers; null means the app was not opened from a notification.</summary>
         public static AndroidNotificationIntentData lastNotificationIntent;
 
@@ -56,7 +52,6 @@ namespace Unity.Notifications.Android {
             Engine.Resetting += () => {
                 channels.Clear();
                 scheduledNotifications.Clear();
-                displayedNotifications.Clear();
                 lastNotificationIntent = null;
                 OnNotificationReceived = null;
             };
@@ -65,18 +60,25 @@ namespace Unity.Notifications.Android {
         public static void RegisterNotificationChannel(AndroidNotificationChannel channel) {
             if (string.IsNullOrEmpty(channel.Id)) throw new ArgumentException("Cannot register notification channel, the channel ID is not specified.");
             channels[channel.Id] = channel;
+            Debug.Log("Notification channel registered: " + channel.Id);
         }
 
         public static void SendNotificationWithExplicitID(AndroidNotification notification, string channelId, int id) {
             if (!channels.ContainsKey(channelId ?? "")) Debug.LogWarning("Notification channel '" + channelId + "' is not registered");
             scheduledNotifications[id] = new AndroidNotificationIntentData(id, channelId, notification);
+            Debug.Log($"Notification {id} scheduled for {notification.FireTime:yyyy-MM-dd HH:mm}: {notification.Title}");
         }
 
-        public static void CancelScheduledNotification(int id) => scheduledNotifications.Remove(id);
+        public static void CancelScheduledNotification(int id) {
+            if (scheduledNotifications.Remove(id)) Debug.Log($"Notification {id} cancelled");
+        }
 
-        public static void CancelAllDisplayedNotifications() => displayedNotifications.Clear();
+        public static void CancelAllDisplayedNotifications() => Debug.Log("Displayed notifications cleared");
 
-        public static void CancelAllScheduledNotifications() => scheduledNotifications.Clear();
+        public static void CancelAllScheduledNotifications() {
+            scheduledNotifications.Clear();
+            Debug.Log("Scheduled notifications cancelled");
+        }
 
         public static void CancelAllNotifications() {
             CancelAllScheduledNotifications();
@@ -84,19 +86,5 @@ namespace Unity.Notifications.Android {
         }
 
         public static AndroidNotificationIntentData GetLastNotificationIntent() => lastNotificationIntent;
-
-        /// <summary>
-        /// Host API: delivers the scheduled notifications whose fire time is at or before the given time, as the
-        /// phone would while the app runs, raising OnNotificationReceived for each. Returns how many were delivered.
-        /// </summary>
-        public static int DeliverDueNotifications(DateTime now) {
-            var due = scheduledNotifications.Values.Where(n => n.Notification.FireTime <= now).OrderBy(n => n.Notification.FireTime).ToArray();
-            foreach (var data in due) {
-                scheduledNotifications.Remove(data.Id);
-                displayedNotifications[data.Id] = data;
-                OnNotificationReceived?.Invoke(data);
-            }
-            return due.Length;
-        }
     }
 }

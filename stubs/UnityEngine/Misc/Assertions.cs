@@ -1,43 +1,5 @@
-// Stand-in for UnityEngine.Assertions: the Assert checks, which log an assertion failure as Unity's player does.
-using System;
-using System.Collections.Generic;
-
+// Stand-in for UnityEngine.Assertions: only the namespace, which NotificationConfig imports and calls nothing of.
 namespace UnityEngine.Assertions {
-    public class AssertionException : Exception {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
-    }
-
-    public static class Assert {
-        /// <summary>When true a failed check throws; by default it is logged as an error, as in a Unity build.</summary>
-        public static bool raiseExceptions = false;
-
-        static void Fail(string message, string userMessage) {
-            if (raiseExceptions) throw new AssertionException(message, userMessage);
-            Debug.LogError("Assertion failed: " + message + (userMessage == null ? "" : "\n" + userMessage));
-        }
-
-        public static void IsTrue(bool condition, string message = null) {
-            if (!condition) Fail("Value was False", message);
-        }
-
-        public static void IsFalse(bool condition, string message = null) {
-            if (condition) Fail("Value was True", message);
-        }
-
-        public static void IsNull(object value, string message = null) {
-            if (!(value == null || value is Object o && o == null)) Fail("Value was not Null", message);
-        }
-
-        public static void IsNotNull(object value, string message = null) {
-            if (value == null || value is Object o && o == null) Fail("Value was Null", message);
-        }
-
-        public static void AreEqual<T>(T expected, T actual, string message = null) {
-            if (!EqualityComparer<T>.Default.Equals(expected, actual)) Fail("Values are not equal.\nExpected: " + expected + " == " + actual, message);
-        }
-
-        public static void AreNotEqual<T>(T expected, T actual, string message = null) {
-            if (EqualityComparer<T>.Default.Equals(expected, actual)) Fail("Values are equal.\nExpected: " + expected + " != " + actual, message);
-        }
-    }
+    /// <summary>Holds the namespace in the assembly, as a namespace without a type is not emitted.</summary>
+    internal static class Namespace { }
 }

@@ -14,7 +14,7 @@ namespace UnityEngine.EventSystems {
 
     /// <summary>
     /// Tracks the selected object. Nothing is drawn, so no raycaster ever reports a hit: the pointer is
-    /// never over a UI element, and the host delivers presses through Button.onClick or ExecuteEvents.
+    /// never over a UI element, and the host delivers presses through Button.onClick.
     /// </summary>
     public class EventSystem : UIBehaviour {
         static readonly List<EventSystem> systems = new List<EventSystem>();
@@ -62,15 +62,9 @@ namespace UnityEngine.EventSystems {
     }
 
     public class PointerEventData : BaseEventData {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -81,51 +75,6 @@ namespace UnityEngine.EventSystems {
 
     public interface IPointerUpHandler : IEventSystemHandler {
         void OnPointerUp(PointerEventData eventData);
-    }
-
-    public interface IPointerClickHandler : IEventSystemHandler {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
-    /// <summary>Unity's pointer-event dispatch, for the host: sends an event to the enabled handlers of one object.</summary>
-    public static class ExecuteEvents {
-        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
-
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } =
-            (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } =
-            (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
-            (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-
-        public static T ValidateEventData<T>(BaseEventData data) where T : class => data as T;
-
-        /// <summary>Calls the functor on each active and enabled component of target that implements T; true if any did.</summary>
-        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler {
-            if (target == null) return false;
-            bool handled = false;
-            foreach (var c in target.GetComponents<Component>()) {
-                if (!(c is T handler) || c is Behaviour b && !b.isActiveAndEnabled) continue;
-                handled = true;
-                try {
-                    functor(handler, eventData);
-                }
-                catch (System.Exception e) {
-                    Debug.LogException(e);
-                }
-            }
-            return handled;
-        }
-
-        /// <summary>Sends the event to the first object, from root upward, that handles it; returns that object.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler {
-            for (var t = root == null ? null : root.transform; t != null; t = t.parent) {
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            }
-            return null;
-        }
     }
 
     /// <summary>Receives the events of the object; the project only checks for its presence.</summary>

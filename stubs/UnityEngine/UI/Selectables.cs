@@ -26,20 +26,13 @@ namespace UnityEngine.UI {
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
     }
 
-    public class Button : Selectable, IPointerClickHandler {
+    public class Button : Selectable {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
         ButtonClickedEvent onClickEvent = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick { get => onClickEvent; set => onClickEvent = value; }
-
-        /// <summary>A left click on an active, interactable button invokes onClick.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData) {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
-            if (!IsActive() || !IsInteractable()) return;
-            onClickEvent.Invoke();
-        }
     }
 
     public class Slider : Selectable {
