@@ -174,11 +174,12 @@ namespace AdiveryUnity {
                 }
                 else if (zone.state == ZoneState.Showing) {
                     StartLoading(zone);
-                    Debug.Log("Adivery: the ad of " + zone.placementId + " closed" + (zone.rewarded ? unrewardedZones.Contains(zone.placementId) ? " unrewarded" : " rewarded" : ""));
                     if (zone.rewarded) {
                         var reward = new AdiveryReward { PlacementId = zone.placementId, IsRewarded = !unrewardedZones.Contains(zone.placementId) };
+                        Debug.Log("Adivery: the ad of " + zone.placementId + " closed " + (reward.IsRewarded ? "rewarded" : "unrewarded"));
                         foreach (var l in listeners.ToArray()) l.RaiseRewardedAdClosed(reward);
                     }
+                    else Debug.Log("Adivery: the ad of " + zone.placementId + " closed");
                 }
             }
             foreach (var banner in banners.ToArray()) banner.Tick(now);

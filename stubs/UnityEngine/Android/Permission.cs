@@ -49,7 +49,8 @@ namespace UnityEngine.Android {
 
         internal static void Reload() {
             granted.Clear();
-            if (FilePath != null && File.Exists(FilePath)) granted.UnionWith(File.ReadAllLines(FilePath));
+            var path = FilePath;
+            if (path != null && File.Exists(path)) granted.UnionWith(File.ReadAllLines(path));
         }
 
         public static bool HasUserAuthorizedPermission(string permission) => granted.Contains(permission);
