@@ -136,6 +136,8 @@ namespace Game.Tests
             {
                 OpenChests(round * 3, 3);
                 if (round == 2) break;
+                // An unopened chest spins again once the opened one shows its reward.
+                Assert.True(Enumerable.Range(0, 120).Select(_ => { Engine.Frames(1); return Chest(8).Find("Button/Model/Chest").localEulerAngles.y; }).Distinct().Count() > 1);
                 FeatureSteps.WatchAd(Menu + "KeyRefillButton", () => ChestRoomManager.instance.GetKeyCount() == 3);
             }
 

@@ -331,7 +331,7 @@ public class ChestRoomChestController : MonoBehaviour
         {
             // Jumps into the loop by a per-index offset so the chests do not spin in unison when
             // restarted together. For example, index 2 starts 0.18 s into the loop.
-            chestRotateSequence.Goto((8 - indexInMenu) * ELEMENT_DELAY);
+            chestRotateSequence.Goto((8 - indexInMenu) * ELEMENT_DELAY, true);
         }
     }
 
