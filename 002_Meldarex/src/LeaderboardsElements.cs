@@ -86,13 +86,13 @@ public class LeaderboardsElementPlayer : LeaderboardsElementBase
     //Actions.
     public void Animate(int newRank, int newScore, float time, Ease numberEase)
     {
-        // Resets scale from any interrupted pop before starting a new one.
+        // Stops any interrupted pop and count, and resets the scale, before starting a new one.
         this.transform.DOKill();
         this.transform.localScale = Vector3.one;
 
         //Score.
         if (setScore != newScore)
-            DOTween.To(() => setScore, (score) => SetScore(score), newScore, time).SetEase(numberEase).SetUpdate(true);
+            DOTween.To(() => setScore, (score) => SetScore(score), newScore, time).SetEase(numberEase).SetUpdate(true).SetTarget(this.transform);
 
         if (newRank == setRank || setScore == newScore) //Pas besoin de recale le container si le player ne bouge pas
             return;
@@ -105,10 +105,11 @@ public class LeaderboardsElementPlayer : LeaderboardsElementBase
             .Append(this.transform.DOScale(ENLARGED_SIZE, singleScaleTime).SetEase(scaleEase).SetUpdate(true))
             .AppendInterval(time - singleScaleTime * 2)
             .Append(this.transform.DOScale(1, singleScaleTime).SetEase(scaleEase).SetUpdate(true))
-            .SetUpdate(true);
+            .SetUpdate(true)
+            .SetTarget(this.transform);
 
         //Rank montrera le nouveau rank au spot du anciens rank a la fin.
-        DOTween.To(() => setRank, (rank) => SetRank(rank), newRank, time).SetEase(numberEase).SetUpdate(true);
+        DOTween.To(() => setRank, (rank) => SetRank(rank), newRank, time).SetEase(numberEase).SetUpdate(true).SetTarget(this.transform);
     }
 
     public void OnRenameClicked()

@@ -147,7 +147,9 @@ public class LeaderboardsManager : MonoBehaviour
         incrementIndex = 0;
         // Walks from the last rank upward; the first rank whose simulated score reaches the
         // player's score is taken as the player's rank. The loop stops at rank 1 even if the score
-        // is never reached.
+        // is never reached, which leaves the player at rank 1.
+        playerPreviousRank = 1;
+        playerCurrentRank = 1;
         for (int i = startingRank; i >= 1; i--)
         {
             if (iterationScore >= playerPreviousScore && !hitPlayer)

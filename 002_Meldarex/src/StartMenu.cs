@@ -312,7 +312,7 @@ public class StartMenu : UiElement
 		// Clears any listeners wired in the prefab so only this callback fires.
 		buttonComponent.onClick.RemoveAllListeners ();
 
-		// IDLE has no case, so its callback stays null.
+		// IDLE has no case, so it gets no callback.
 		UnityEngine.Events.UnityAction callback = null;
 
 		switch(type) {
@@ -336,7 +336,9 @@ public class StartMenu : UiElement
 			break;
 		}
 
-		buttonComponent.onClick.AddListener (callback);
+		if (callback != null) {
+			buttonComponent.onClick.AddListener (callback);
+		}
 	}
 
 	void InitBottomButtonsNotifications ()
