@@ -182,6 +182,15 @@ namespace Game.Tests
             Assert.NotSame(first, Banner);
             Assert.True(Banner.isShowing);
 
+            // Every second level is the cross-promotion's: the banner hides and no refresh shows it.
+            FeatureSteps.RestartLevel();
+            Engine.Frames(60 * 12);
+            Assert.False(Banner.isShowing);
+            // On the next level it shows again, and a single refresh loop renews it once in the next 21 s.
+            FeatureSteps.RestartLevel();
+            var banners = Enumerable.Range(0, 60 * 21).Select(_ => { Engine.Frames(1); return Banner; }).Distinct().Count();
+            Assert.Equal(2, banners);
+
             IapManager.instance.BuyNoAds("test");
             Engine.Frames(90);
             Assert.False(Banner.isShowing);

@@ -62,9 +62,15 @@ namespace Game.Tests
             IapManager.instance.BuyNoAds("StartMenu");
             Engine.Frames(90);
             Analytics.SendError("broken");
+            Analytics.SendScreenTime("Shop", 12.7f);
+            RedFlags.Add("broken", () => throw new InvalidOperationException(), () => true);
+            RedFlags.Add("played", () => true, () => true);
+            Engine.Frames(30);
 
             Assert.Equal(new[] { "progression(Start, Level_0001, 1)", "progression(Complete, Level_0001, 1)", "progression(Start, Bonus_0002, 1)", "progression(Fail, Bonus_0002, 1)" }, Sent("progression"));
             Assert.Contains("design(Preferences:Sound:Off, 1)", Sent("design"));
+            Assert.Contains("design(UI:ScreenTime:Shop, 12)", Sent("design"));
+            Assert.Contains(Sent("design"), e => e.StartsWith("design(RedFlags:played:RedFlag"));
             Assert.Equal(new[] { "resource(Source, Gem, 50, Default, LevelReward)", "resource(Sink, Gem, 30, Default, Skin)" }, Sent("resource"));
             Assert.Equal(new[] { "business(USD, 100, Premium, Premium, StartMenu)" }, Sent("business"));
             Assert.Equal(new[] { "error(Error, broken)" }, Sent("error"));
@@ -116,6 +122,13 @@ namespace Game.Tests
             BootWithOneAnalyticsProvider(data);
             Assert.Equal(variant, AbTest.instance.GetVariant("difficulty"));
             Assert.DoesNotContain(Sent("design"), e => e.Contains("ABTest"));
+
+            // The override index gives a new player its variant, even one that the draw never picks.
+            var test = ((AbTestConfig)typeof(AbTest).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AbTest.instance)).Test1;
+            (test.values[0].probability, test.values[1].probability, test.overrideIndex) = (100, 0, 1);
+            GameSave.Delete("test.bin");
+            AbTest.instance.Initialize();
+            Assert.Equal("hard", AbTest.instance.GetVariant("difficulty"));
         }
 
         //======================================================================
@@ -188,6 +201,12 @@ namespace Game.Tests
             Assert.True(music.isPlaying && !music.mute);
             Assert.True(sfx.source.isPlaying);
             Assert.Equal(0.5f, sfx.source.volume);
+            // A stop cut short by playing the same track again fades it back in.
+            AudioManager.Music.Stop();
+            Engine.Frames(2);
+            AudioManager.Music.Play("main");
+            Engine.Frames(120);
+            Assert.Equal(0.5f, music.volume);
             VibrationManager.Win();
             Assert.Single(MoreMountains.NiceVibrations.MMNVAndroid.pulses);
 

@@ -16,6 +16,16 @@ namespace Game.Tests
             Assert.True(ResourceManager.instance.IsLoadingDone());
             Assert.Equal(1, Host.InitCount);
             Assert.Equal("GameScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            // An action queued at run time still runs after a scene's end dropped the queue mid-wait.
+            ResourceManager.instance.AddToRuntimeQueue(() => { });
+            Engine.Frames(1);
+            EventManager.instance.Call<Events.Core.End>(null);
+            Engine.Frames(5);
+            bool ran = false;
+            ResourceManager.instance.AddToRuntimeQueue(() => ran = true);
+            Engine.Frames(10);
+            Assert.True(ran);
         }
 
         [Fact]

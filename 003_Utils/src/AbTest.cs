@@ -58,6 +58,9 @@ public class AbTest : MonoBehaviour
 
         public string GetRandomVariant()
         {
+            // A valid override index forces that variant for everyone.
+            if (overrideIndex != -1) return values[overrideIndex].variant;
+
             // Probabilities are relative weights handed to DRandom.Index, one per entry of values,
             // in the same order.
             return values[DRandom.Index(GetProbabilities())].variant;

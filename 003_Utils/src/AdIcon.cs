@@ -34,6 +34,8 @@ public class AdIcon : MonoBehaviour
         // The poll coroutine stops when the object is disabled, so it is started again on every
         // enable.
         StopAllCoroutines();
+        // The spinner stopped with the object too, so the current state is shown again.
+        SetState(state, true);
         StartCoroutine(MonitorAdAvailability());
     }
 

@@ -77,7 +77,7 @@ public class AdManager : MonoBehaviour
         // Add default zones and get going.
         AddDefaultZones();
         lastRewardedTime = double.MinValue;
-        StartCoroutine(UpdateBannerAds());
+        bannerAdsCoroutine = StartCoroutine(UpdateBannerAds());
 
         // Events.
         EventManager.instance.AddListener<Init>(this, OnGameSceneStart);
@@ -266,7 +266,8 @@ public class AdManager : MonoBehaviour
                 rewardedAdZoneStates[internalZoneName].loadedAdHandle
             );
         } catch (Exception e) {
-            e.GetHashCode();
+            Debug.LogException(e);
+            OnAdRewardFail(zoneName);
         }
         rewardedAdZoneStates[internalZoneName].state = AdZoneState.State.IDLE;
         yield return null;
@@ -641,10 +642,11 @@ public class AdManager : MonoBehaviour
         if (bannerAdVisible && (initCount % App.GetCrossPromotionLevelIncrement() == 0)) {
             HideBannerAd();
             overrideHideBannerAd = true;
+            StopCoroutine(bannerAdsCoroutine);
             Debug.Log("Hide");
         } else if (overrideHideBannerAd && (initCount % App.GetCrossPromotionLevelIncrement() != 0)) {
             overrideHideBannerAd = false;
-            StartCoroutine(UpdateBannerAds());
+            bannerAdsCoroutine = StartCoroutine(UpdateBannerAds());
             Debug.Log("Show");
         }
     }
@@ -781,6 +783,7 @@ public class AdManager : MonoBehaviour
     double lastRewardedTime = double.MinValue;
     int initCount = 0;
     bool overrideHideBannerAd = false;
+    Coroutine bannerAdsCoroutine;
 
     int startedLevel;
     InterstitialAdBannerVideoOrder interstitialOrder;

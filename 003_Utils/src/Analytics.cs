@@ -154,8 +154,8 @@ public class Analytics : MonoBehaviour
 
 	public static void SendScreenTime (string name, float time)
 	{
-		// Only the rounded-down seconds are sent; name is not part of the event.
-		SendCustomEvent ("UI", "ScreenTime", (int) time);
+		// Only the rounded-down seconds are sent, under the screen's name.
+		SendCustomEvent ("UI", "ScreenTime", name, (int) time);
 	}
 
     public static void SendShare()

@@ -41,8 +41,9 @@ public class ColoredElement : MonoBehaviour {
     //=====================================================================
 
     public void DetermineType() {
-        // A type already set in the inspector returns here, before SetColor is reached.
+        // A type already set in the inspector skips the detection.
         if (type != Type.NONE) {
+            SetColor();
             return;
         }
 

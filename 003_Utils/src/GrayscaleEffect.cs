@@ -17,4 +17,9 @@ public class GrayscaleEffect : MonoBehaviour
         material.SetFloat("_bwBlend", 1);
         Graphics.Blit(source, destination, material);
     }
+
+    void OnDestroy()
+    {
+        DestroyImmediate(material);
+    }
 }

@@ -214,11 +214,14 @@ public class Input : MonoBehaviour
 			return;
 
 		List<TouchEvent> currentEvents = new List<TouchEvent>();
-		// Consumes every event whose time has passed, as several may fall within one slower frame.
+		// Consumes every event whose time has passed, as several may fall within one slower frame,
+		// up to a press or release, which later events would hide; those wait for the next frame.
 		while (replayEvents.Count > 0 && timer >= replayEvents[0].time)
 		{
 			currentEvents.Add(replayEvents[0]);
 			replayEvents.RemoveAt(0);
+			if (currentEvents[currentEvents.Count - 1].touch.phase == TouchPhase.Began || currentEvents[currentEvents.Count - 1].touch.phase == TouchPhase.Ended)
+				break;
 		}
 
 		if (currentEvents.Count > 0)
@@ -246,7 +249,8 @@ public class Input : MonoBehaviour
 
 			currentTouch = e.touch;
 
-			touchDown = currentTouch.phase == TouchPhase.Began || currentTouch.phase == TouchPhase.Stationary || currentTouch.phase == TouchPhase.Moved;
+			// Frames without the button are recorded as Stationary, and a held button as Moved.
+			touchDown = currentTouch.phase == TouchPhase.Began || currentTouch.phase == TouchPhase.Moved;
 		}
 	}
 
@@ -325,7 +329,7 @@ public class Input : MonoBehaviour
 	public static bool GetMouseButton(int button)
 	{
 		if (Application.isEditor && instance.state == State.REPLAY)
-			return instance.currentTouch.phase == TouchPhase.Began || instance.currentTouch.phase == TouchPhase.Stationary || instance.currentTouch.phase == TouchPhase.Moved;
+			return instance.currentTouch.phase == TouchPhase.Began || instance.currentTouch.phase == TouchPhase.Moved;
 		return UnityEngine.Input.GetMouseButton(button);
 	}
 

@@ -34,4 +34,9 @@ public class LightEffect : MonoBehaviour
             SetLoops(-1).
             SetUpdate(true);
     }
+
+    private void OnDisable()
+    {
+        lightSequence?.Kill();
+    }
 }

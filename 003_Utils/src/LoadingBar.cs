@@ -58,7 +58,7 @@ public class LoadingBar : UiElement
 	        trueFillAmount += progressChangeStep;
 
 	        // Make sure it doesn't overflow
-	        if (fill.fillAmount > targetProgress)
+	        if (trueFillAmount > targetProgress)
 	        {
 	            trueFillAmount = targetProgress;
 	        }

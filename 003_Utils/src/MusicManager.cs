@@ -58,6 +58,8 @@ public class MusicManager : MonoBehaviour
 
     public void Stop()
     {
+        // Cancels a pending switch, so the stop wins.
+        StopAllCoroutines();
         StartCoroutine(StopInternal());
     }
 
@@ -86,6 +88,9 @@ public class MusicManager : MonoBehaviour
     {
         if (currentMusic == music)
         {
+            // A cancelled stop or switch may have begun fading it out, so it fades back in.
+            musicSource.DOKill();
+            musicSource.DOFade(volume, fadeDuration).SetEase(Ease.Linear).SetUpdate(true);
             yield break;
         }
         

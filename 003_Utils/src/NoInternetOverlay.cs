@@ -170,7 +170,7 @@ public class NoInternetOverlay : MonoBehaviour
 
     private IEnumerator CheckConnectivity(string target)
     {
-        var webRequest = UnityWebRequest.Get(target);
+        using var webRequest = UnityWebRequest.Get(target);
         // Seconds; a dead network can hold a round for up to this long before every probe has
         // reported.
         webRequest.timeout = CONNECTION_TIMEOUT;

@@ -215,8 +215,9 @@ public class NotificationManager : MonoBehaviour
 
         CancelScheduled(Type.CUSTOM, StandardizeId(uniqueId));
 
-        // A reschedule is triggered only if something was actually pending.
-        customUpdatedJustNow = active;
+        // A cancel asks for a reschedule only if something was actually pending, and keeps one
+        // that is already due.
+        customUpdatedJustNow |= active;
 
         Save();
     }

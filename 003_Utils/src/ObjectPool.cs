@@ -357,7 +357,11 @@ public abstract class ObjectPool : MonoBehaviour
             delayedRecycles[i].timer -= delayedRecycles[i].realtime ? GameTime.UnscaledDeltaTime : GameTime.DeltaTime;
             if (delayedRecycles[i].timer <= 0)
             {
-                Recycle(delayedRecycles[i].target);
+                // A target destroyed meanwhile, e.g. by a scene unload, is only dropped.
+                if (delayedRecycles[i].target != null)
+                {
+                    Recycle(delayedRecycles[i].target);
+                }
                 // Removal during the loop is offset by i-- so the next entry is not skipped.
                 delayedRecycles.RemoveAt(i);
                 i--;
@@ -437,6 +441,12 @@ public abstract class ObjectPool : MonoBehaviour
 
         for (int i = 0; i < pooledPrefabs.Length; i++)
         {
+            // A missing prefab was already reported by InitPool.
+            if (pooledPrefabs[i].prefab == null)
+            {
+                continue;
+            }
+
             if (!poolByObject.ContainsKey(pooledPrefabs[i].prefab))
             {
                 Debug.LogError("Pool for prefab \"" + pooledPrefabs[i].prefab.name + "\" not found.");

@@ -36,8 +36,16 @@ public class PlaytimeManager : MonoBehaviour
 	{
 		// Priority 1000 makes this run ahead of lower-priority loading steps.
 		ResourceManager.instance.AddToLoadingQueue(Init, GetType(), 1000);
-		// A cloud save reload replaces the local counter and last sent milestone.
-		EventManager.instance.AddListener<CloudSaveLoaded>(this, Load);
+		// A cloud save reload replaces the local counter and last sent milestone, and after Init
+		// drops the pending milestones that it already reported.
+		EventManager.instance.AddListener<CloudSaveLoaded>(this, () =>
+		{
+			Load();
+			if (initialized)
+			{
+				RemoveSentEvents();
+			}
+		});
 		Singleton.Singleton.SetInstance(this, ref instance);
 	}
 

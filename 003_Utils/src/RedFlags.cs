@@ -29,8 +29,8 @@ public class RedFlags : MonoBehaviour
 
         public EventData(string name, Func<bool> baseCondition, Func<bool> redFlagCondition)
         {
-            // Both conditions are called every tick with no null check, so a null one would throw
-            // inside the update coroutines.
+            // Both conditions are called every tick with no null check, so a null one would log an
+            // error every tick.
             DDebug.Assert(name != null, "RedFlag name is null");
             DDebug.Assert(baseCondition != null, "RedFlag base condition is null");
             DDebug.Assert(redFlagCondition != null, "RedFlag red flag condition is null");
@@ -181,6 +181,20 @@ public class RedFlags : MonoBehaviour
         }
     }
 
+    /// <summary>A condition that throws counts as not met this tick, so the rest of the queue is still checked.</summary>
+    static bool Holds(Func<bool> condition)
+    {
+        try
+        {
+            return condition();
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            return false;
+        }
+    }
+
     IEnumerator UpdateBaseEvents()
     {
         while (true)
@@ -195,7 +209,7 @@ public class RedFlags : MonoBehaviour
                     baseQueue.RemoveAt(i);
                     i--;
                 }
-                else if (evt.baseCondition())
+                else if (Holds(evt.baseCondition))
                 {
                     Analytics.SendRedFlagEvent(evt.name, "Base");
                     sentBaseEvents.Add(evt.name);
@@ -229,7 +243,7 @@ public class RedFlags : MonoBehaviour
                     redFlagQueue.RemoveAt(i);
                     i--;
                 }
-                else if (evt.baseCondition() && evt.redFlagCondition())
+                else if (Holds(evt.baseCondition) && Holds(evt.redFlagCondition))
                 {
                     Analytics.SendRedFlagEvent(evt.name, "RedFlag");
                     sentRedFlagEvents.Add(evt.name);

@@ -112,8 +112,8 @@ public class RemoteConfigManager : MonoBehaviour
 
     public float GetFloat(string key, float defaultValue)
     {
-        // Six fixed decimals in invariant culture make the default round-trip through Parse, for
-        // example 0.5 becomes "0.500000".
+        // The round-trip format in invariant culture gives the default back exactly through Parse,
+        // for example 0.5 becomes "0.5".
         string str = GetString(key, FloatToString(defaultValue));
 
         try
@@ -256,7 +256,7 @@ public class RemoteConfigManager : MonoBehaviour
 
     static string FloatToString(float value)
     {
-        return value.ToString("0.000000", CultureInfo.InvariantCulture);
+        return value.ToString("R", CultureInfo.InvariantCulture);
     }
 
     [Serializable]

@@ -139,9 +139,12 @@ public class RemoteConfigSyncManager : MonoBehaviour
 	{
 	}
 
+	/// <summary>
+	/// A null value, such as a string field that was never set, gives null.
+	/// </summary>
 	private static string ValueToString<T>(T value)
 	{
-		return value.ToString();
+		return value?.ToString();
 	}
 
 	/// <summary>
@@ -150,10 +153,15 @@ public class RemoteConfigSyncManager : MonoBehaviour
 	/// </summary>
 	private static string ValueToString<T>(T[] values)
 	{
+		if (values == null)
+		{
+			return null;
+		}
+
 		System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 		for (int i = 0; i < values.Length; i++)
 		{
-			stringBuilder.Append(values[i].ToString());
+			stringBuilder.Append(values[i]?.ToString());
 			if (i < values.Length - 1)
 			{
 				stringBuilder.Append(", ");

@@ -290,13 +290,20 @@ public class ResourceManager : MonoBehaviour
 					yield return wait;
 				}
 
+				// The End event may have emptied the queue during the wait.
+				if (runtimeQueue.Count == 0)
+				{
+					continue;
+				}
+
 				try
 				{
 					runtimeQueue[0].Invoke();
 				}
-				catch
+				catch (Exception e)
 				{
 					// don't break everything if one element breaks
+					Debug.LogException(e);
 				}
 				runtimeQueue.RemoveAt(0);
 			}

@@ -85,21 +85,20 @@ public class RetentionManager : MonoBehaviour
 
         while (true)
         {
-            // Day of month of the last day already counted: with start on the 10th and a count of
-            // 3, this is the 12th and the next day is the 13th.
-            var consecutiveStartDay = consecutiveStartTime.AddDays(consecutiveDayCount - 1).Day;
-            var consecutiveCurrentDay = consecutiveStartTime.AddDays(consecutiveDayCount).Day;
+            // The last day already counted: with start on the 10th and a count of 3, this is the
+            // 12th and the next day is the 13th.
+            var consecutiveStartDay = consecutiveStartTime.AddDays(consecutiveDayCount - 1).Date;
+            var consecutiveCurrentDay = consecutiveStartTime.AddDays(consecutiveDayCount).Date;
             
             var now = DateTime.Now;
-            // Only the day of month is compared, so a gap of a whole month lands on the same
-            // number and is not seen as a break.
-            if (now.Day != consecutiveStartDay && now.Day != consecutiveCurrentDay)
+            // Whole dates are compared, so a gap of a month is a break too.
+            if (now.Date != consecutiveStartDay && now.Date != consecutiveCurrentDay)
             {
                 consecutiveDayCount = 1;
                 consecutiveStartTime = now;
                 Save();
             }
-            else if (now.Day == consecutiveCurrentDay)
+            else if (now.Date == consecutiveCurrentDay)
             {
                 // Runs once per new day, since afterwards the next expected day moves one day
                 // further on.

@@ -55,9 +55,9 @@ public class ScreenshotManager : MonoBehaviour
             Utils.DFile.DeletePersistentData(filePath);
         }
 
-        // The relative path is resolved against persistentDataPath on mobile, matching the DFile
-        // checks.
-        ScreenCapture.CaptureScreenshot(filePath);
+        // The relative path is resolved against persistentDataPath on mobile; elsewhere the full
+        // path is given, so the capture lands where the DFile checks look.
+        ScreenCapture.CaptureScreenshot(Application.isMobilePlatform ? filePath : Utils.DFile.GetPersistentDataPath(filePath));
         // The capture is written at the end of the frame and possibly later, so poll until the
         // file exists.
         while (!Utils.DFile.PersistentDataExists(filePath))

@@ -48,11 +48,13 @@ public sealed class TunableManager : MonoBehaviour
         Tunable tunable;
         if (tunables.Count == 0)
         {
+            tunablePrefab.SetActive(true);
             tunable = tunablePrefab.GetComponent<Tunable>();
         }
         else
         {
             var g = Instantiate(tunablePrefab, elementsParent);
+            g.SetActive(true);
             tunable = g.GetComponent<Tunable>();
         }
 
@@ -71,9 +73,15 @@ public sealed class TunableManager : MonoBehaviour
 
         var tunable = tunables[index];
         tunables.RemoveAt(index);
-        // Removing index 0 destroys the template, so later AddTunable calls would clone a
-        // destroyed object.
-        Destroy(tunable.gameObject);
+        // The template is only hidden, as later AddTunable calls still reuse or clone it.
+        if (tunable.gameObject == tunablePrefab)
+        {
+            tunablePrefab.SetActive(false);
+        }
+        else
+        {
+            Destroy(tunable.gameObject);
+        }
     }
 
     public void OnShareClicked()

@@ -82,10 +82,12 @@ namespace DInternal
 				texts.RemoveAt(0);
 
 				// Text references are re-read from the child order after the oldest entry has been
-				// removed.
+				// removed, and each log's colour moves with it to its new child.
 				for (int i = 0; i < logs.Count; i++)
 				{
-					texts[i] = logsParent.GetChild(i).GetComponent<TextMeshProUGUI>();
+					var child = logsParent.GetChild(i).GetComponent<TextMeshProUGUI>();
+					child.color = texts[i].color;
+					texts[i] = child;
 				}
 			}
 

@@ -75,17 +75,17 @@ namespace Utils
                 //Convert from RGB to XYZ color space using Observer = 2, Illuminant = D65
 
                 if (rdif > 0.04045f)
-                    rdif = Mathf.Pow(((rdif + 0.055f) / 1.055f), 2.2f);
+                    rdif = Mathf.Pow(((rdif + 0.055f) / 1.055f), 2.4f);
                 else
                     rdif = rdif / 12.92f;
 
                 if (gdif > 0.04045f)
-                    gdif = Mathf.Pow(((gdif + 0.055f) / 1.055f), 2.2f);
+                    gdif = Mathf.Pow(((gdif + 0.055f) / 1.055f), 2.4f);
                 else
                     gdif = gdif / 12.92f;
 
                 if (bdif > 0.04045f)
-                    bdif = Mathf.Pow(((bdif + 0.055f) / 1.055f), 2.2f);
+                    bdif = Mathf.Pow(((bdif + 0.055f) / 1.055f), 2.4f);
                 else
                     bdif = bdif / 12.92f;
 

@@ -25,6 +25,12 @@ namespace Utils
                 return;
             }
 
+            if ((App.GetTargetStore()) == App.Store.APP_STORE)
+            {
+                Application.OpenURL("https://apps.apple.com/app/" + iosAppStoreSuffix);
+                return;
+            }
+
             AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
             AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
             AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri");
