@@ -126,6 +126,14 @@ namespace Game.Tests
 
             Assert.Equal(11, Daily.instance.DailyMissions.MissionsSeries);
             Assert.Equal(new[] { 0, 0, 0, 0 }, CurrentMissions().Select(m => m.Progress));
+
+            // A series that ends while the menu shows is replaced there: three new missions before a new bonus.
+            UiManagerBase.main.Invoke("ShowDailyMissionsMenu");
+            EventManager.instance.Call<Events.Roulette.Spin>(null);
+            Daily.instance.DailyMissions.OverrideSetReady();
+            Assert.True(Host.RunUntil(() => Daily.instance.DailyMissions.MissionsSeries == 12, 600));
+            Assert.Equal(new[] { 0, 0, 0, 0 }, CurrentMissions().Select(m => m.Progress));
+            Assert.Equal(new[] { false, false, false, true }, CurrentMissions().Select(m => m.GetType().Name == "FinishMissionMission"));
         }
 
         [Fact]
@@ -154,10 +162,10 @@ namespace Game.Tests
         [Fact]
         public void ASkinDayUnlocksAndEquipsItsSkin()
         {
-            // daily-reward.bin: three days claimed and the fourth, a skin, due an hour ago.
+            // daily-reward.bin: three days claimed and the fourth, a skin, due longer than a day ago.
             FeatureSteps.BootWithSave("daily-reward.bin", 0, save =>
             {
-                save.WriteLong(DateTime.Now.AddHours(-1).Ticks);
+                save.WriteLong(DateTime.Now.AddHours(-25).Ticks);
                 save.WriteInt(3);
             });
             UiManagerBase.main.Invoke("ShowDailyRewardMenu");

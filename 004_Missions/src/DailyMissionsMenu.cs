@@ -82,8 +82,8 @@ public class DailyMissionsMenu : UiElement
             resetting = true;
 
             resetGroup.blocksRaycasts = false;
-            Daily.instance.DailyMissions.ResetMissions(true);
 
+            // The reshow resets the missions while they are hidden.
             StartCoroutine(ReshowMissions(true));
         }, null);
     }
@@ -141,7 +141,7 @@ public class DailyMissionsMenu : UiElement
 
         CanvasGroup missionsGroup = transform.Find("Missions").GetComponent<CanvasGroup>();
         // Hidden or faded-out missions are shown again in case a reshow was cut off by OnHide.
-        if (!missionsGroup.gameObject.activeSelf || missionsGroup.alpha < 0) Ui.Show(missionsGroup);
+        if (!missionsGroup.gameObject.activeSelf || missionsGroup.alpha < 1) Ui.Show(missionsGroup);
 
         // kill any existing animation
         for (int i = 0; i < items.childCount; i++)

@@ -105,15 +105,12 @@ public class DailyReward : MonoBehaviour
         return NextTime.Subtract(DateTime.Now).TotalSeconds < -(config.waitHours * 3600);
     }
 
+    /// <summary>
+    /// Ready from now on, so a reward that has waited longer than a wait stays claimable.
+    /// </summary>
     public void OverrideSetReady()
     {
-        if (config.testMode)
-        {
-            NextTime = DateTime.Now.AddSeconds(20);
-            return;
-        }
-
-        NextTime = DateTime.Now.AddHours(config.waitHours);
+        NextTime = DateTime.Now;
     }
 
     /// <summary>

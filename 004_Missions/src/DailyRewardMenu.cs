@@ -171,7 +171,8 @@ public class DailyRewardMenu : UiElement {
         for (int i = 0; i < rewards.Length; i++) {
             Transform item = items.GetChild(i);
 
-            item.Find("Gem").gameObject.SetActive(rewards[i].type == DailyReward.RewardType.GEM);
+            // A skin day that fell back to gems on an earlier show keeps its gems.
+            item.Find("Gem").gameObject.SetActive(rewards[i].type == DailyReward.RewardType.GEM || (selectedSkinPrizes != null && !selectedSkinPrizes.ContainsKey(i)));
 
             if (rewards[i].type == DailyReward.RewardType.GEM) {
                 item.Find("Gem/Count").GetComponent<TextMeshProUGUI>().text = rewards[i].count.ToString();
@@ -199,9 +200,14 @@ public class DailyRewardMenu : UiElement {
             for (int i = 0; i < prioritizedSkins.Length; i++) {
                 UnlockableSkin skin = SkinsManager.instance.FindSkin(prioritizedSkins[i].PackId, prioritizedSkins[i].SkinId);
 
-                if (skin.IsLocked()) {
-                    // The first locked prioritized skin replaces the first random pick. If no
-                    // locked skin was found at all, the array is empty and this index throws.
+                if (skin.IsLocked() && availableSkinPrizes.Length > 0) {
+                    // The first locked prioritized skin replaces the first random pick, which
+                    // takes its place if it was picked later too. With no skin days there are no
+                    // picks to replace.
+                    int picked = Array.FindIndex(availableSkinPrizes, prize => prize.skin == skin);
+                    if (picked > 0) {
+                        availableSkinPrizes[picked] = availableSkinPrizes[0];
+                    }
                     availableSkinPrizes[0] = new SkinPrize(prioritizedSkins[i].PackId, skin);
                     break;
                 }

@@ -208,6 +208,7 @@ namespace Meldarex.Framework
                     Ui.Hide(adButton.GetComponent<CanvasGroup>(), false);
                 Ui.FadeIn(progressBar, 1, false);
                 Ui.FadeIn(description, 1, false);
+                gem.SetActive(false);
 
                 Transform skinSlot = transform.Find("Skin/Item");
                 if (skinSlot.childCount > 0)

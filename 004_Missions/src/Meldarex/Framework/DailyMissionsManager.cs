@@ -103,7 +103,8 @@ namespace Meldarex.Framework
         }
         public bool IsAllNormalRewardsCollected()
         {
-            for (int i = 0; i < missions.Count; ++i)
+            // The bonus mission, kept last, is not a normal one.
+            for (int i = 0; i < missions.Count - 1; ++i)
             {
                 if (!missions[i].RewardCollected) return false;
             }
@@ -119,7 +120,7 @@ namespace Meldarex.Framework
         }
         public void OverrideSetReady()
         {
-            NextTime = GetNextTime();
+            NextTime = DateTime.Now;
         }
         public IDailyMission GetMissionByIndex(int index)
         {
@@ -310,8 +311,8 @@ namespace Meldarex.Framework
 
             List<Type> missionTypes = Utils.DRandom.Randoms(registeredMissions, 3, GetSeed(MissionsSeries, 0));
 
-            // Keeps the bonus mission at the end and drops the first three normal missions; a
-            // quick reset inserts new ones before it.
+            // Keeps the bonus mission at the end and drops the first three normal missions; the new
+            // ones are inserted before it.
             if (missions != null && missions.Count > 1)
                 missions.RemoveRange(0, missionTypes.Count);
             else
@@ -320,14 +321,7 @@ namespace Meldarex.Framework
             for (int i = 0; i < missionTypes.Count; ++i)
             {
                 IDailyMission mission = GenerateMission(missionTypes[i], i, 0, false);
-                if (quick)
-                {
-                    missions.Insert(i, mission);
-                }
-                else
-                {
-                    missions.Add(mission);
-                }
+                missions.Insert(i, mission);
             }
 
             // The bonus mission is kept during a quick reset while its reward is uncollected;
