@@ -42,7 +42,7 @@ namespace Game.Tests
         public void WinningAChallengeMarksItFinishedInTheSave()
         {
             var data = Boot.Game();
-            Reload(() => DebugLogConsole.ExecuteCommand("challenge 0"));
+            Reload(() => DebugLogConsole.ExecuteCommand("challenge 1"));
             Host.Tap();
             DebugLogConsole.ExecuteCommand("win");
             Engine.Frames(120);
@@ -57,7 +57,7 @@ namespace Game.Tests
         public void TheChallengeStartMenusHomeButtonLeavesTheChallengeForItsBox()
         {
             Boot.Game();
-            Reload(() => DebugLogConsole.ExecuteCommand("challenge 0"));
+            Reload(() => DebugLogConsole.ExecuteCommand("challenge 1"));
             Assert.True(IsShowing("ChallengeStartMenu"));
 
             int inits = Host.InitCount;

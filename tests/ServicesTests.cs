@@ -271,7 +271,7 @@ namespace Game.Tests
             Engine.Frames(300);
             Assert.Equal(inits + 1, Host.InitCount);
 
-            DebugLogConsole.ExecuteCommand("challenge 0");
+            DebugLogConsole.ExecuteCommand("challenge 1");
             Engine.Frames(300);
             Assert.True(ChallengesManager.instance.IsAnyChallengeActive());
             Host.Tap();

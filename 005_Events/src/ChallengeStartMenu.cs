@@ -6,10 +6,10 @@ public class ChallengeStartMenu : UiElement
 	{
 		SceneTransitionManager.instance.RestartGameScene();
 
-		// -1 means no challenge is active, so no challenge is reopened after the reload.
+		// 0 means no challenge is active, so no challenge is reopened after the reload.
 		int challengeNumber = ChallengesManager.instance.GetActiveChallengeNumber();
 
-		if (challengeNumber != -1)
+		if (challengeNumber != 0)
 		{
 			UiManagerBase.main.Invoke("ShowChallengeAfterSceneLoad", challengeNumber);
 		}

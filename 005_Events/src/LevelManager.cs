@@ -406,9 +406,9 @@ public class LevelManager : MonoBehaviour {
 		bonusActivated = (type == LevelType.BONUS);
 
 		if(type == LevelType.CHALLENGE){
-			// The challenge argument is a 0-based index, while challenge level numbers shown
-			// elsewhere start at 1.
-			ChallengesManager.instance.StartChallenge(level);
+			// The challenge argument is its number, counted from 1 as shown elsewhere, while
+			// StartChallenge takes a 0-based index.
+			ChallengesManager.instance.StartChallenge(level - 1);
 		}else{
 			// Just load same scene
 			// Only for testing, as we'll have to modify the scene to leave the game scene and go back to it
