@@ -306,8 +306,15 @@ public class SkinsMenuPagesManager : MonoBehaviour
         var pageCount = MessageManager.instance.AskInt("ChestRoomSkinsPageCount");
         for (var i = 0; i < pageCount; i++)
         {
-            var page = transform.parent.Find("Skins").
-                Find(skinType).Find("Content").GetChild(GetChestSkinsPageIndex() + i);
+            // Pages past the end of Content are skipped, as IsAnyChestSkinLocked does.
+            var content = transform.parent.Find("Skins").
+                Find(skinType).Find("Content");
+            if (content.childCount <= GetChestSkinsPageIndex() + i)
+            {
+                continue;
+            }
+
+            var page = content.GetChild(GetChestSkinsPageIndex() + i);
             for (var j = 0; j < page.childCount; j++)
             {
                 var id = page.GetChild(j).GetComponent<SkinsMenuPageElement>().GetId();
@@ -331,9 +338,8 @@ public class SkinsMenuPagesManager : MonoBehaviour
     {
         var content = transform.parent.Find("Skins").
             Find(skinType).Find("Content");
-        // The offset is applied when fetching the page below but not here, so the two methods can
-        // look at different pages when the offset is nonzero.
-        var pageIndex = MessageManager.instance.AskInt("ProgressSkinsPageIndex");
+        // The same page, offset included, as GetLockedSpecialSkins reads.
+        var pageIndex = MessageManager.instance.AskInt("ProgressSkinsPageIndex") + pageIndexOffset;
         if (pageIndex >= content.childCount)
         {
             return false;
