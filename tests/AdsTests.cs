@@ -279,6 +279,42 @@ namespace Game.Tests
             Assert.False(Host.Find("UiManager/Canvas/VortexAd").activeSelf);
         }
 
+        [Fact]
+        public void AVortexAdMissingOnTheServerIsAskedForAgainOnlyAfterTheRetryInterval()
+        {
+            int before = 0;
+            // vortex.bin with the server's current config (so it answers 304) and one ad that the server lacks.
+            FeatureSteps.BootWithSave("vortex.bin", 2, save =>
+            {
+                string etag;
+                using (var http = new System.Net.Http.HttpClient()) etag = http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, Host.VortexServer.ConfigUrl)).Headers.ETag.Tag;
+                before = Host.VortexServer.Requests.Length;
+                save.WriteString("market://details?id=");
+                save.WriteString(Host.VortexServer.BaseUrl + "ads/");
+                save.WriteString(etag);
+                save.WriteBool(true);
+                save.WriteInt(1);
+                save.WriteString("missing.mp4");
+                save.WriteInt(1);
+                save.WriteString("Missing");
+                save.WriteString("com.example.missing");
+                save.WriteString("com.example.missing");
+                save.WriteBool(false);
+                save.WriteInt(0);
+            });
+            int Asked() => Host.VortexServer.Requests.Skip(before).Count(r => r == "/ads/missing.mp4");
+            // The frames at which the server is asked for the ad, over fifteen seconds.
+            var asked = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < 60 * 15; i++)
+            {
+                Engine.Frames(1);
+                while (Asked() > asked.Count) asked.Add(Time.frameCount);
+            }
+
+            // After a 404 the next try waits seven seconds, not a frame.
+            Assert.True(asked.Count >= 2 && asked[^1] - asked[^2] >= 400, string.Join(", ", asked));
+        }
+
         /// <summary>The ads saved in vortex.bin, after its paths, ETag and flag: id, game name, clicked and show count.</summary>
         static (string id, string name, bool clicked, int shows)[] SavedVortexAds()
         {

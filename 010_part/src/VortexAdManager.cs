@@ -473,6 +473,8 @@ public class VortexAdManager : MonoBehaviour
               else
               {
                 Analytics.SendError("DownloadAds\n" + webRequest.responseCode.ToString() + " \n " + webRequest.downloadHandler.text + "\n" + webRequest.error);
+                // Asked for again only after the retry interval, as after a connection problem.
+                responseErr                         = true;
               }
             }
 
@@ -490,8 +492,7 @@ public class VortexAdManager : MonoBehaviour
           }
         }
 
-        downloadHandlerRemainingTimeForLoop -= GameTime.UnscaledDeltaTime;
-
+        // Update counts the time down.
         yield return frame;
       }
     }
