@@ -843,8 +843,9 @@ public abstract class Character : MonoBehaviour
                         characterModels[i].gameObject.SetActive(true);
                         activeCharacterModel = characterModels[i];
                         Transform newHeadgear = activeCharacterModel.Animator.GetBoneTransform(HumanBodyBones.Head).Find("Headgear");
-                        for (int j = 0; j < previousHeadgear.childCount; j++)
-                            previousHeadgear.GetChild(j).SetParent(newHeadgear);
+                        // Each move shrinks the list, so the first child is moved once per piece.
+                        for (int j = previousHeadgear.childCount; j > 0; j--)
+                            previousHeadgear.GetChild(0).SetParent(newHeadgear);
                         //Collectible Update
                         if (previousCollectibleCount > 0 && activeCharacterModel.CollectiblesParent.childCount == 0)
                             AddExtraBlocks(previousCollectibleCount, false);

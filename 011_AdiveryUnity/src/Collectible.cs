@@ -275,7 +275,7 @@ public class Collectible : MonoBehaviour
 
     // The display uses the override colour, while Color itself stays unchanged.
     if (color != Color)
-      SetColor(overrideColor);
+      SetColor(Color, overrideColor);
     Collected = true;
 
     TrailRenderer[] trails = GetComponentsInChildren<TrailRenderer>();

@@ -59,6 +59,13 @@ public class CraftPiece : MonoBehaviour
 
         meshRenderer.enabled = true;
 
+        // A fade still running is killed below, which skips its OnComplete, so its material goes
+        // back to the pool here.
+        if (colorTween.IsActive())
+        {
+            animatedMaterialPool.Add(meshRenderer.sharedMaterial);
+        }
+
         // An empty pool grows instead of failing, so it can go past ANIMATED_MATERIALS_POOL_SIZE.
         if (animatedMaterialPool.Count == 0)
         {
@@ -71,8 +78,6 @@ public class CraftPiece : MonoBehaviour
 
         meshRenderer.sharedMaterial = material;
         material.SetMaterialColor(Color.white);
-        // Killing the earlier tween skips its OnComplete, so the material it used is not returned
-        // to the pool.
         colorTween?.Kill();
         colorTween = material.DOColor(color, 0.5f).OnComplete(() =>
         {
@@ -109,6 +114,11 @@ public class CraftPiece : MonoBehaviour
         Active = true;
 
         meshRenderer.enabled = true;
+
+        if (colorTween.IsActive())
+        {
+            animatedMaterialPool.Add(meshRenderer.sharedMaterial);
+        }
 
         if (animatedMaterialPool.Count == 0)
         {

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// It can be reused, so OnEnable resets destroyed each time it is enabled.
+/// It can be reused, so OnEnable resets destroyed and the collect and aura effects each time it is
+/// enabled.
 /// </summary>
 public class GemController : ReusableObject
 {
@@ -29,6 +30,8 @@ public class GemController : ReusableObject
     void OnEnable()
     {
         destroyed = false;
+        collectEffect.SetActive(false);
+        auraEffect.SetActive(true);
     }
 
     /// <summary>

@@ -2,8 +2,8 @@ using UnityEngine;
 using DG.Tweening;
 
 /// <summary>
-/// Floating, rocking key pickup. Its tweens loop forever, so each OnStart adds another pair on top
-/// of any still running on the model.
+/// Floating, rocking key pickup. Its tweens loop forever, so each OnStart replaces the pair running
+/// on the model.
 /// </summary>
 public class KeyController : ReusableObject
 {
@@ -15,6 +15,7 @@ public class KeyController : ReusableObject
     private bool initialized;
     private GameObject model;
     private Vector3 initialModelPosition;
+    private Vector3 initialModelAngles;
 
     public bool collected;
 
@@ -22,27 +23,31 @@ public class KeyController : ReusableObject
     {
         model = transform.Find("Model").gameObject;
         initialModelPosition = model.transform.localPosition;
+        initialModelAngles = model.transform.localEulerAngles;
 
         initialized = true;
     }
 
     public override void OnStart()
     {
-        // The model lookup and its rest position are cached once, so later starts bob around the
-        // original position and not a drifted one.
+        // The model lookup and its rest pose are cached once, so later starts bob and rock around
+        // the original pose and not a drifted one.
         if (!initialized)
         {
             Init();
         }
 
+        model.transform.DOKill();
+
         // Starts half the travel below rest so the yoyo spans rest -0.25 to rest +0.25 with
         // Y_MOVEMENT 0.5.
         Vector3 to = new Vector3(initialModelPosition.x, initialModelPosition.y - Y_MOVEMENT / 2f, initialModelPosition.z);
+        model.transform.localPosition = to;
 
         model.transform.DOLocalMoveY(to.y + Y_MOVEMENT, MOVE_DURATION).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.InOutSine);
 
         // set the start and end position > -15, +15
-        Vector3 startAngles = model.transform.localEulerAngles;
+        Vector3 startAngles = initialModelAngles;
         // Tilts back by half the swing so the yoyo rotation runs from -15 to +15 degrees around
         // the starting angle.
         startAngles.z -= ANGLE_CHANGE / 2f;

@@ -7,6 +7,7 @@ public class LightbulbSkin : MonoBehaviour
     [SerializeField]
     int materialIndex;
     Material material;
+    Tween fade;
 
     private void Start()
     {
@@ -21,6 +22,12 @@ public class LightbulbSkin : MonoBehaviour
         GetComponent<MeshRenderer>().sharedMaterials = materials;
 
         // Loops forever between full and 0.65 alpha, 0.75 s each way.
-        material.DOFade(0.65f, 0.75f).SetEase(Ease.InOutQuad).SetLoops(-1, LoopType.Yoyo);
+        fade = material.DOFade(0.65f, 0.75f).SetEase(Ease.InOutQuad).SetLoops(-1, LoopType.Yoyo);
+    }
+
+    private void OnDestroy()
+    {
+        fade?.Kill();
+        Destroy(material);
     }
 }

@@ -132,11 +132,11 @@ public class PlayerCharacter : Character
         // touch can be picked up.
         if (!IsPointerDown())
         {
+            pointerId = -1;
             if (mouseDown)
             {
                 mouseDown = false;
                 mouseDrag = false;
-                pointerId = -1;
 
                 pointerMovement = Vector2.zero;
                 smoothMovement = Vector3.zero;

@@ -104,9 +104,10 @@ public class SkinStickman : MonoBehaviour {
 
                 Transform newHeadgearContainer = activeCharacterModel.Animator.GetBoneTransform(HumanBodyBones.Head).Find("Headgear");
                 // Hats move to the new model's Headgear, keeping local placement through
-                // SetParent(..., false).
-                for (int j = 0; j < headgearContainer.childCount; j++) {
-                    headgearContainer.GetChild(j).SetParent(newHeadgearContainer, false);
+                // SetParent(..., false). Each move shrinks the list, so the first child is moved
+                // once per hat.
+                for (int j = headgearContainer.childCount; j > 0; j--) {
+                    headgearContainer.GetChild(0).SetParent(newHeadgearContainer, false);
                 }
             }
         }
