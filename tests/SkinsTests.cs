@@ -153,5 +153,20 @@ namespace Game.Tests
             Assert.Equal(gems + prizes.Where(p => p.type == Roulette.PrizeType.GEM).Sum(p => p.count), FeatureSteps.Gems);
             Assert.Equal(unlocked + prizes.Count(p => p.type == Roulette.PrizeType.SKIN), SkinsManager.instance.GetUnlockedSkinCount());
         }
+
+        [Fact]
+        public void WithEverySkinUnlockedTheSkinSlotsShowTheirGemsAlsoWhenReopenedBeforeTheNextFreeSpin()
+        {
+            FeatureSteps.OpenFromStartMenu("RouletteButton", "unlockall");
+            FeatureSteps.Press(Wheel + "SpinButton");
+            Assert.True(Host.RunUntil(() => Roulette.instance.GetUsedRewardsCount() == 1, 600));
+            FeatureSteps.Press(Wheel + "BackButton");
+            FeatureSteps.Press("UiManager/Canvas/StartMenu/ButtonsBar/RouletteButton(Clone)");
+
+            var parts = Host.Find(Wheel + "Roulette/Parts").transform;
+            var prizes = Roulette.instance.Config.GetPrizes();
+            Assert.All(Enumerable.Range(0, prizes.Length).Where(i => prizes[i].type == Roulette.PrizeType.SKIN),
+                i => Assert.True(parts.GetChild(i).Find("Gem").gameObject.activeSelf, "slot " + i));
+        }
     }
 }

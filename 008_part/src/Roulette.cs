@@ -67,6 +67,7 @@ public class Roulette : MonoBehaviour
         if (this.IsReady())
         {
             this.usedIndices = new List<int>();
+            this.Save();
         }
 
         if (this.config.testMode && !this.IsReady())

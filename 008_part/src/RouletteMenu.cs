@@ -221,7 +221,8 @@ public class RouletteMenu : UiElement
         {
             var part = rotary.GetChild(i);
 
-            part.Find("Gem").gameObject.SetActive(prizes[i].type == Roulette.PrizeType.GEM);
+            // A skin slot that fell back to gems on an earlier show keeps its gems.
+            part.Find("Gem").gameObject.SetActive(prizes[i].type == Roulette.PrizeType.GEM || (this.selectedSkinPrizes != null && !this.selectedSkinPrizes.ContainsKey(i)));
             if (prizes[i].type == Roulette.PrizeType.GEM)
             {
                 part.Find("Gem/Count").GetComponent<TextMeshProUGUI>().text = prizes[i].count.ToString();
@@ -322,9 +323,12 @@ public class RouletteMenu : UiElement
 
     private IEnumerator SpinInternal()
     {
-        // A spin moves the expected cycle ahead, so the next InitParts call re-rolls the rotation
-        // even though WaitCycleCount may already match.
-        ++this.lastWaitCycleRotationSet;
+        // The free spin moves the expected cycle ahead with the WaitCycleCount that it bumps, so
+        // reopening keeps the wheel where it stopped; ad spins stay in the same cycle.
+        if (Roulette.instance.GetUsedRewardsCount() == 0)
+        {
+            ++this.lastWaitCycleRotationSet;
+        }
 
         this.OnSpinStart();
 
