@@ -10,6 +10,7 @@ public class RoadMapLevelButton : MonoBehaviour
 {
     // Shifting circle size animation
     private float initialCircleScale = -1f;
+    private float initialCircleAlpha = -1f;
     private int number;
     private TextMeshPro text;
     private Transform circle;
@@ -52,6 +53,7 @@ public class RoadMapLevelButton : MonoBehaviour
         if (initialCircleScale == -1)
         {
             initialCircleScale = circle.localScale.x;
+            initialCircleAlpha = circle.GetComponent<SpriteRenderer>().color.a;
         }
         if (buttonNumber == levelNumber)
         {
@@ -68,9 +70,12 @@ public class RoadMapLevelButton : MonoBehaviour
     {
         float duration = 0.5f;
         float scaleMultiplier = 1.75f;
-        // Reset to the captured scale, then grow to 1.75x (e.g. 1 to 1.75) while fading out every
-        // 0.5 s; SetUpdate(true) keeps it running when timeScale is 0.
+        // Reset to the captured scale and alpha, then grow to 1.75x (e.g. 1 to 1.75) while fading
+        // out every 0.5 s; SetUpdate(true) keeps it running when timeScale is 0.
         circle.localScale = new Vector3(initialCircleScale, initialCircleScale, initialCircleScale);
+        Color color = circle.GetComponent<SpriteRenderer>().color;
+        color.a = initialCircleAlpha;
+        circle.GetComponent<SpriteRenderer>().color = color;
         circle.DOScale(initialCircleScale * scaleMultiplier, duration).SetEase(Ease.OutQuad).SetUpdate(true).SetLoops(-1);
         circle.GetComponent<SpriteRenderer>().DOFade(0f, duration).SetEase(Ease.InQuad).SetUpdate(true).SetLoops(-1);
     }
