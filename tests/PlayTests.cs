@@ -116,7 +116,7 @@ namespace Game.Tests
 
             var ladder = Stage(1).GetComponentInChildren<Ladder>().GetComponent<CraftableBridge>();
             Assert.True(CollectOwnBricks((int)LevelMaps.DeviceHeight));
-            Assert.True(WalkTo(ladder.transform.position - 2.5f * Vector3.forward));
+            Assert.True(WalkTo(ladder.transform.position - 4f * Vector3.forward));
             Assert.True(Steer(() => Player.transform.position + Vector3.forward, () => Player.currentStage == 2, 300));
             Engine.Frames(30);
             Assert.Equal(ladder.GetComponentsInChildren<CraftPiece>().Length, ladder.GetColorCraftPiecesCount(Player.color));
