@@ -13,9 +13,13 @@ using static Game.Tests.PlayHelpers;
 
 namespace Game.Tests
 {
-    /// <summary>A ScriptableObject with a field that RemoteConfigSyncManager fills from the key "tip".</summary>
+    /// <summary>
+    /// A ScriptableObject with a field that RemoteConfigSyncManager fills from the key "tip", and a static one
+    /// that no key sets and that stays null.
+    /// </summary>
     public class RemoteTip : ScriptableObject
     {
+        [Remote("note")] public static string note;
         [Remote("tip")] public string tip = "none";
     }
 
@@ -86,11 +90,12 @@ namespace Game.Tests
             Host.Setup(Boot.NewDataFolder());
             WriteRemoteConfig("{ \"tip\": \"first\", \"speed\": \"2.5\" }");
             var settings = ScriptableObject.CreateInstance<RemoteTip>();
+            var more = ScriptableObject.CreateInstance<RemoteTip>();
             int received = 0;
             Host.Boot();
             EventManager.instance.AddListener<Events.Analytics.RemoteConfigReceived>(settings, () => received++);
             Assert.Equal(2.5f, RemoteConfigManager.instance.GetFloat("speed", 1f));
-            Assert.Equal("first", settings.tip);
+            Assert.Equal(("first", "first"), (settings.tip, more.tip));
 
             WriteRemoteConfig("{ \"tip\": \"second\" }");
             GameAnalytics.Initialize();
