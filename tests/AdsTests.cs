@@ -255,6 +255,13 @@ namespace Game.Tests
         static string VortexFile(string name) => Path.Combine(Application.persistentDataPath, "Vortex", name);
         static readonly string[] VortexAds = { "tower-stack.mp4", "color-road.mp4" };
 
+        /// <summary>The ETag that the stand-in server gives its config now.</summary>
+        static string ServerETag()
+        {
+            using var http = new System.Net.Http.HttpClient();
+            return http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, Host.VortexServer.ConfigUrl)).Headers.ETag.Tag;
+        }
+
         [Fact]
         public void VortexFetchesItsConfigFromTheLocalServerSavesItWithItsETagDownloadsTheAdsAndShowsNoneAfterNoAds()
         {
@@ -266,8 +273,7 @@ namespace Game.Tests
             var requests = Host.VortexServer.Requests.Skip(before).ToArray();
             Assert.Equal("/configs?app=com.example.game&ver=1.0&plt=GooglePlay", requests[0]);
             foreach (var ad in VortexAds) Assert.Equal(File.ReadAllBytes(Host.DataFile("Vortex/ads/" + ad)), File.ReadAllBytes(VortexFile(ad)));
-            string etag;
-            using (var http = new System.Net.Http.HttpClient()) etag = http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, Host.VortexServer.ConfigUrl)).Headers.ETag.Tag;
+            string etag = ServerETag();
             var save = new GameSave(GameSave.Type.READ);
             save.Load("vortex.bin");
             Assert.Equal(("market://details?id=", Host.VortexServer.BaseUrl + "ads/", etag, true, 2), (save.ReadString(), save.ReadString(), save.ReadString(), save.ReadBool(), save.ReadInt()));
@@ -286,8 +292,7 @@ namespace Game.Tests
             // vortex.bin with the server's current config (so it answers 304) and one ad that the server lacks.
             FeatureSteps.BootWithSave("vortex.bin", 2, save =>
             {
-                string etag;
-                using (var http = new System.Net.Http.HttpClient()) etag = http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, Host.VortexServer.ConfigUrl)).Headers.ETag.Tag;
+                string etag = ServerETag();
                 before = Host.VortexServer.Requests.Length;
                 save.WriteString("market://details?id=");
                 save.WriteString(Host.VortexServer.BaseUrl + "ads/");

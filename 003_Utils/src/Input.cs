@@ -218,9 +218,10 @@ public class Input : MonoBehaviour
 		// up to a press or release, which later events would hide; those wait for the next frame.
 		while (replayEvents.Count > 0 && timer >= replayEvents[0].time)
 		{
+			TouchPhase phase = replayEvents[0].touch.phase;
 			currentEvents.Add(replayEvents[0]);
 			replayEvents.RemoveAt(0);
-			if (currentEvents[currentEvents.Count - 1].touch.phase == TouchPhase.Began || currentEvents[currentEvents.Count - 1].touch.phase == TouchPhase.Ended)
+			if (phase == TouchPhase.Began || phase == TouchPhase.Ended)
 				break;
 		}
 

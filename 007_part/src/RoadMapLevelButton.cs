@@ -73,10 +73,11 @@ public class RoadMapLevelButton : MonoBehaviour
         // Reset to the captured scale and alpha, then grow to 1.75x (e.g. 1 to 1.75) while fading
         // out every 0.5 s; SetUpdate(true) keeps it running when timeScale is 0.
         circle.localScale = new Vector3(initialCircleScale, initialCircleScale, initialCircleScale);
-        Color color = circle.GetComponent<SpriteRenderer>().color;
+        SpriteRenderer sprite = circle.GetComponent<SpriteRenderer>();
+        Color color = sprite.color;
         color.a = initialCircleAlpha;
-        circle.GetComponent<SpriteRenderer>().color = color;
+        sprite.color = color;
         circle.DOScale(initialCircleScale * scaleMultiplier, duration).SetEase(Ease.OutQuad).SetUpdate(true).SetLoops(-1);
-        circle.GetComponent<SpriteRenderer>().DOFade(0f, duration).SetEase(Ease.InQuad).SetUpdate(true).SetLoops(-1);
+        sprite.DOFade(0f, duration).SetEase(Ease.InQuad).SetUpdate(true).SetLoops(-1);
     }
 }
